@@ -5,7 +5,7 @@ using System.Net.Sockets;
 using System.Threading;
 
 
-namespace SchemaExtender
+namespace NetworkUtils
 {
     /// <summary>
     /// Reachability checks, a TCP connect and an ICMP echo, that report to the console. Both use
@@ -81,6 +81,15 @@ namespace SchemaExtender
         /// Ping Functionality 
         ///
         ////////////////////////////////////////
+
+        /// <summary>
+        /// The form 002 and 003 call: count, payload bytes and timeout in another order, and a
+        /// flag that every caller passes as false.
+        /// </summary>
+        public bool PingHost(string strPingHost, UInt32 lngPingCount, int iPingBytes, UInt32 lngPingTimeout, bool blnUnused)
+        {
+            return PingHost(strPingHost, iPingBytes, lngPingCount, lngPingTimeout);
+        }
 
         public bool PingHost(string strPingHost, int iPingBytes, UInt32 lngPingCount, UInt32 lngPingTimeout)
         {

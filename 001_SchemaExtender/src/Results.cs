@@ -6,6 +6,7 @@ using System.Windows.Forms;
 using System.Threading;
 using System.DirectoryServices;
 using Microsoft.Win32;
+using NetworkUtils;
 
 namespace SchemaExtender
 {
@@ -123,7 +124,7 @@ namespace SchemaExtender
 		#endregion
 
 
-		private void VerifyNetworkAddress(string networkAddress)
+		protected void VerifyNetworkAddress(string networkAddress)
 		{
 			// An empty address means a serverless bind, so there is nothing to ping.
 			if (networkAddress.Length <= 0)
@@ -140,7 +141,7 @@ namespace SchemaExtender
 			}
 		}
 
-		private void VerifyPort(string networkAddress, string portNumber)
+		protected void VerifyPort(string networkAddress, string portNumber)
 		{
 			if (networkAddress.Length <= 0)
 				return;

@@ -622,10 +622,10 @@ namespace OBVOVIK
                 // dirAcct.
                 if( dirAuth.ToUpper() == "Y" || dirAuth.ToUpper() == "YES")
                 {
-                    ldapSetup = "HP Schema";
+                    ldapSetup = "IXVEVO Schema";
                     String dirAcct = GetXmlValue("DIR_ENABLE_GRP_ACCT VALUE", xmlDirectorySettings);
                     // Directory authentication with group accounts enabled is reported as "Default
-                    // Schema". Directory authentication without them is reported as "HP Schema".
+                    // Schema". Directory authentication without them is reported as "IXVEVO Schema".
                     if( dirAcct.ToUpper() == "Y" || dirAcct.ToUpper() == "YES")
                         ldapSetup = "Default Schema";
                 }

@@ -97,7 +97,7 @@ namespace OBVOVIK
 			configGroups.Parent = this;
 			configGroups.Location= headerDivider.Location;
 			configGroups.Hide();
-			simpleChange = new SimpleChange(ref nextButton, ref nextButton);
+			simpleChange = new SimpleChange(ref backButton, ref nextButton);
 			simpleChange.Parent = this;
 			simpleChange.Location= headerDivider.Location;
 			simpleChange.Hide();
@@ -364,7 +364,7 @@ namespace OBVOVIK
 					titleLabel.Text = name.title;
 					descriptionLabel.Text = name.description;
 				}
-				else if (selectSchema.schemaMethod == SelectSchema.METHOD.SIMPLE_DEFAULT_CONFIG) 
+				else if (selectSchema.schemaMethod == SelectSchema.METHOD.SCHEMALESS) 
 				{
 					configGroups.Show();
 					configGroups.Settings(selectSchema.localAccountsEnabled, selectSchema.directoriesEnabled);
