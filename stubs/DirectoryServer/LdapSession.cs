@@ -267,16 +267,18 @@ public class LdapSession
 	{
 		List<KeyValuePair<string, List<byte[]>>> attributes = new List<KeyValuePair<string, List<byte[]>>>();
 		while (list.HasData)
-		{
-			AsnReader attribute = list.ReadSequence();
-			string name = Text(attribute);
-			AsnReader set = attribute.ReadSetOf(skipSortOrderValidation: true);
-			List<byte[]> values = new List<byte[]>();
-			while (set.HasData)
-				values.Add(set.ReadOctetString());
-			attributes.Add(new KeyValuePair<string, List<byte[]>>(name, values));
-		}
+			attributes.Add(Attribute(list.ReadSequence()));
 		return attributes;
+	}
+
+	static KeyValuePair<string, List<byte[]>> Attribute(AsnReader attribute)
+	{
+		string name = Text(attribute);
+		AsnReader set = attribute.ReadSetOf(skipSortOrderValidation: true);
+		List<byte[]> values = new List<byte[]>();
+		while (set.HasData)
+			values.Add(set.ReadOctetString());
+		return new KeyValuePair<string, List<byte[]>>(name, values);
 	}
 
 	void Add(int id, AsnReader request)
@@ -302,7 +304,7 @@ public class LdapSession
 		{
 			AsnReader change = changes.ReadSequence();
 			int operation = Enumerated(change);
-			KeyValuePair<string, List<byte[]>> attribute = Attributes(change.ReadSequence())[0];
+			KeyValuePair<string, List<byte[]>> attribute = Attribute(change.ReadSequence());
 			modifications.Add((operation, attribute.Key, attribute.Value));
 		}
 		Console.WriteLine("modify \"" + dn + "\" " + string.Join(", ", modifications.Select(m => new[] { "add", "delete", "replace" }[m.Item1] + " " + m.Item2)));

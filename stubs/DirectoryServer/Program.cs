@@ -134,7 +134,8 @@ public class Directory
 		if (scope == 0)
 			return new List<Entry> { entries[normalized] };
 		return entries.Where(e => e.Key.Length > 0 && e.Key != normalized
-			&& (scope == 1 ? Parent(e.Key) == normalized : normalized.Length == 0 || e.Key.EndsWith("," + normalized)))
+			&& (scope == 1 ? (Parent(e.Key) ?? "") == normalized || (normalized.Length == 0 && !entries.ContainsKey(Parent(e.Key)))
+				: normalized.Length == 0 || e.Key.EndsWith("," + normalized)))
 			.Select(e => e.Value).Concat(scope == 2 && normalized.Length > 0 ? new[] { entries[normalized] } : new Entry[0]).ToList();
 	}
 
@@ -178,6 +179,7 @@ public static class Program
 			{
 				try { using (client) new LdapSession(directory, client.GetStream()).Run(); }
 				catch (Exception e) when (e is IOException || e is SocketException) { }
+				catch (Exception e) { Console.WriteLine("connection dropped: " + e.Message); }
 			}) { IsBackground = true }.Start();
 		}
 	}
