@@ -94,7 +94,7 @@ namespace Migration.Tests
 
 			Assert.Equal("Administrator", settings.UserName);
 			Assert.Equal(389, settings.DirectoryPort);
-			Assert.Equal("CN=LIGHTS-OUT ADMINS,OU=MANAGEMENT PROCESSORS,DC=EXAMPLE,DC=COM", settings.DirRole);
+			Assert.Equal("CN=LIGHTS-OUT ADMINS,DC=EXAMPLE,DC=COM", settings.DirRole);
 			Assert.Equal("riloe2.bin", settings.AspenFirmwarePath);
 			Assert.Equal("ilo.bin", settings.GromitFirmwarePath);
 			Assert.Equal("riloe.bin", settings.ThunderchildFirmwarePath);

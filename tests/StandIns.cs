@@ -20,7 +20,7 @@ namespace Migration.Tests
 		public const string Directory = "127.0.1.10";
 		public const string AdminDN = "CN=Administrator,CN=Users,DC=example,DC=com";
 		public const string AdminPassword = "directory-secret";
-		public const string RoleDN = "CN=Lights-Out Admins,OU=Management Processors,DC=example,DC=com";
+		public const string RoleDN = "CN=Lights-Out Admins,DC=example,DC=com";
 		public const string SubschemaDN = "CN=Aggregate,CN=Schema,CN=Configuration,DC=example,DC=com";
 
 		public static string Processor(int number)
