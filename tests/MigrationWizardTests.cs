@@ -146,8 +146,7 @@ namespace Migration.Tests
 		[Fact]
 		public void ExportWarningCanBeTurnedOff()
 		{
-			Microsoft.Win32.RegistryKey settings = Microsoft.Win32.Registry.LocalMachine.CreateSubKey("Software\\MellaDor\\MPScanner");
-			settings.DeleteValue("skipPasswordWarning", false);
+			ForgetWarningChoice();
 			SavePasswords warning = new SavePasswords();
 			Assert.False(warning.SkipWarning);
 			warning.Show();
@@ -157,7 +156,13 @@ namespace Migration.Tests
 
 			Assert.True(new SavePasswords().SkipWarning);
 			warning.Close();
-			settings.DeleteValue("skipPasswordWarning", false);
+			ForgetWarningChoice();
+		}
+
+		static void ForgetWarningChoice()
+		{
+			using (Microsoft.Win32.RegistryKey settings = Microsoft.Win32.Registry.LocalMachine.CreateSubKey("Software\\MellaDor\\MPScanner"))
+				settings.DeleteValue("skipPasswordWarning", false);
 		}
 
 		[Fact]

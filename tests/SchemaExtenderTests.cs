@@ -76,6 +76,7 @@ namespace Migration.Tests
 			Assert.Equal("1389", next.port.Text);
 			Assert.Equal("CN=Someone", next.loginName.Text);
 			Assert.Equal("", next.password.Text);
+			Microsoft.Win32.Registry.LocalMachine.DeleteSubKeyTree("Software\\MellaDor\\SchemaExtender", false);
 		}
 
 		[Fact]

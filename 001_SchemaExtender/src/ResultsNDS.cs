@@ -2,6 +2,7 @@ using System;
 using System.Xml;
 using System.Threading;
 using System.DirectoryServices;
+using System.Windows.Forms;
 
 namespace SchemaExtender
 {
@@ -20,6 +21,20 @@ namespace SchemaExtender
 		AuthenticationTypes authentication;
 
 		FinishedUpdateD finishedUpdate;
+
+		/// <summary>
+		/// Appends to the results box on the thread that owns it (null empties the box), since
+		/// Mono's text box fails when it is drawn while another thread changes its text.
+		/// </summary>
+		private void Report(string text)
+		{
+			if (resultsBox.InvokeRequired)
+				resultsBox.Invoke(new MethodInvoker(delegate { Report(text); }));
+			else if (text == null)
+				resultsBox.Text = "";
+			else
+				resultsBox.AppendText(text);
+		}
 
 		private DirectoryEntry Bind(string path)
 		{
@@ -50,18 +65,18 @@ namespace SchemaExtender
 
 		private void AddDefinition(DirectoryEntry subschema, string attribute, string definition)
 		{
-			resultsBox.Text += definition + Environment.NewLine;
+			Report(definition + Environment.NewLine);
 			try
 			{
 				subschema.Properties[attribute].Add(definition);
 				subschema.CommitChanges();
-				resultsBox.Text += "<SUCCESS>" + Environment.NewLine + Environment.NewLine;
+				Report("<SUCCESS>" + Environment.NewLine + Environment.NewLine);
 			}
 			catch (Exception E)
 			{
 				// A definition the directory refuses is reported, and the next one is still sent.
 				subschema.RefreshCache();
-				resultsBox.Text += "<WARNING: " + E.Message + ">" + Environment.NewLine + Environment.NewLine;
+				Report("<WARNING: " + E.Message + ">" + Environment.NewLine + Environment.NewLine);
 			}
 		}
 
@@ -71,8 +86,8 @@ namespace SchemaExtender
 			schema.XmlResolver = null;
 			schema.Load(inputName);
 			XmlElement schemaDef = (XmlElement)schema.SelectSingleNode("//SCHEMADEF");
-			resultsBox.Text += "Sending " + schemaDef.Attributes[0].Value + " schema:" + Environment.NewLine;
-			resultsBox.Text += "******************************************************************" + Environment.NewLine + Environment.NewLine;
+			Report("Sending " + schemaDef.Attributes[0].Value + " schema:" + Environment.NewLine);
+			Report("******************************************************************" + Environment.NewLine + Environment.NewLine);
 
 			foreach (XmlElement attribute in schemaDef.SelectNodes("ATTRIBUTETYPES/ATTRIBUTE"))
 			{
@@ -89,12 +104,12 @@ namespace SchemaExtender
 					+ Part("MUST", schemaClass.SelectNodes("MUST/ATTRIBUTE"))
 					+ Part("MAY", schemaClass.SelectNodes("MAY/ATTRIBUTE")) + " )");
 			}
-			resultsBox.Text += Environment.NewLine;
+			Report(Environment.NewLine);
 		}
 
 		void ExtendSchemaThread()
 		{
-			resultsBox.Text = "";
+			Report(null);
 			try
 			{
 				VerifyNetworkAddress(directoryServer);
@@ -109,11 +124,11 @@ namespace SchemaExtender
 					if (inputName != null)
 						ExtendSchema(inputName, subschema);
 				}
-				resultsBox.Text += "<DONE.>" + Environment.NewLine;
+				Report("<DONE.>" + Environment.NewLine);
 			}
 			catch (Exception E)
 			{
-				resultsBox.Text += "<ERROR: " + E.Message + ">" + Environment.NewLine;
+				Report("<ERROR: " + E.Message + ">" + Environment.NewLine);
 			}
 			finally
 			{

@@ -129,6 +129,10 @@ public class Directory
 	public List<Entry> Search(string baseDN, int scope)
 	{
 		string normalized = Normalize(baseDN);
+		// Like Active Directory's "LDAP://server" without a DN, a listing of the server root
+		// starts at the default naming context where the root DSE names one.
+		if (normalized.Length == 0 && scope != 0 && entries[""].Attributes.ContainsKey("defaultNamingContext"))
+			normalized = Normalize(entries[""].Strings("defaultNamingContext").First());
 		if (!entries.ContainsKey(normalized))
 			throw new LdapError(ResultCode.NoSuchObject, "No such object: " + baseDN);
 		if (scope == 0)

@@ -245,7 +245,7 @@ public class RibclSession
 			}
 			Reply("0x0000", "No error", data.Append("</GET_DIR_CONFIG>\r\n").ToString());
 		}
-		else if (line.StartsWith("<DIR_"))
+		else if (line.StartsWith("<DIR_") && !line.StartsWith("<DIR_INFO"))
 		{
 			string name = Regex.Match(line, "^<(DIR_\\w+)").Groups[1].Value;
 			lock (processor)
