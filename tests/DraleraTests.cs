@@ -55,8 +55,14 @@ namespace Migration.Tests
 			info.RedirectStandardOutput = true;
 			info.WorkingDirectory = Path.GetDirectoryName(Example("settings.xml"));
 			Process program = Process.Start(info);
-			string output = program.StandardOutput.ReadToEnd();
-			Assert.True(program.WaitForExit(120000));
+			// The end of the program's output marks its end: Mono at times leaves an ended child
+			// unreaped, so that WaitForExit never returns.
+			System.Threading.Tasks.Task<string> printed = program.StandardOutput.ReadToEndAsync();
+			bool ended = printed.Wait(120000);
+			if (!ended)
+				program.Kill();
+			Assert.True(ended);
+			string output = printed.Result;
 
 			Assert.Contains("Reply from 127.0.1.1", output);
 			Assert.Contains("  > 127.0.1.1 is a iLO.", output);

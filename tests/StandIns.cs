@@ -36,7 +36,7 @@ namespace Migration.Tests
 
 		static string FindRoot()
 		{
-			string folder = AppDomain.CurrentDomain.BaseDirectory;
+			string folder = Path.GetDirectoryName(typeof(StandIns).Assembly.Location);
 			while (!File.Exists(Path.Combine(folder, "Migration.sln")))
 				folder = Path.GetDirectoryName(folder.TrimEnd(Path.DirectorySeparatorChar));
 			return folder;
@@ -95,7 +95,6 @@ namespace Migration.Tests
 
 		public void Dispose()
 		{
-			File.WriteAllText("/tmp/standins.log", ProcessorLog + "\n----\n" + DirectoryLog);
 			processors.Kill();
 			directory.Kill();
 		}

@@ -40,7 +40,7 @@ namespace SchemaExtender
 		/// </summary>
 		private void LoadFiles()
 		{
-			string folder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "schemas");
+			string folder = Path.Combine(Path.GetDirectoryName(typeof(Welcome).Assembly.Location), "schemas");
 			string lightsOutFile = Path.Combine(folder, "LightsOutSchema.xml");
 
 			files.Reset();
