@@ -3,6 +3,7 @@ extern alias dralera;
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Threading.Tasks;
 using dralera::OBVOVIK;
 using Xunit;
 
@@ -46,7 +47,7 @@ namespace Migration.Tests
 		}
 
 		[Fact]
-		public void ConfiguresOneProcessorFromTheCommandLine()
+		public async Task ConfiguresOneProcessorFromTheCommandLine()
 		{
 			string log = Path.GetTempFileName();
 			ProcessStartInfo info = new ProcessStartInfo("mono", "\"" + StandIns.Built("002_OBVOVIK", "DRALERA.exe") + "\" -S " + StandIns.Processor(1)
@@ -57,12 +58,12 @@ namespace Migration.Tests
 			Process program = Process.Start(info);
 			// The end of the program's output marks its end: Mono at times leaves an ended child
 			// unreaped, so that WaitForExit never returns.
-			System.Threading.Tasks.Task<string> printed = program.StandardOutput.ReadToEndAsync();
-			bool ended = printed.Wait(120000);
+			Task<string> printed = program.StandardOutput.ReadToEndAsync();
+			bool ended = await Task.WhenAny(printed, Task.Delay(120000)) == printed;
 			if (!ended)
 				program.Kill();
 			Assert.True(ended);
-			string output = printed.Result;
+			string output = await printed;
 
 			Assert.Contains("Reply from 127.0.1.1", output);
 			Assert.Contains("  > 127.0.1.1 is a iLO.", output);
