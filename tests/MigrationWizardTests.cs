@@ -53,6 +53,7 @@ namespace Migration.Tests
 		[Fact]
 		public void WizardFindsProcessorsAndLeadsIntoEachAccessMethod()
 		{
+			ForgetGroups();
 			Wizard wizard = new Wizard();
 			wizard.Show();
 			Button next = Field<Button>(wizard, "nextButton");
@@ -89,8 +90,25 @@ namespace Migration.Tests
 
 			Field<RadioButton>(selectSchema, "boxNewDefSchema").Checked = true;
 			next.PerformClick();
-			Assert.True(Field<ConfigGroups>(wizard, "configGroups").Visible);
+			ConfigGroups groups = Field<ConfigGroups>(wizard, "configGroups");
+			Assert.True(groups.Visible);
+			Field<TextBox>(groups, "dirAddress").Text = StandIns.Directory;
+			Field<TextBox>(groups, "dirLoginName").Text = StandIns.AdminDN;
+			Field<TextBox>(groups, "dirPassword").Text = StandIns.AdminPassword;
+			Field<TextBox>(groups, "textBoxDn3").Text = "CN=Domain Admins,CN=Users,DC=example,DC=com";
+			Field<CheckBox>(groups, "mediaBox3").Checked = true;
+			next.PerformClick();
 			back.PerformClick();
+			back.PerformClick();
+			// The next run's Groups page shows what Next kept, but the password.
+			using (Wizard nextRun = new Wizard())
+			{
+				nextRun.Show();
+				ConfigGroups kept = Field<ConfigGroups>(nextRun, "configGroups");
+				Assert.Equal(new[] { StandIns.Directory, StandIns.AdminDN, "" }, new[] { kept.directoryAddress, kept.dirLogin, kept.dirPasswd });
+				Assert.Equal(groups.grs, kept.grs);
+			}
+			ForgetGroups();
 
 			Field<RadioButton>(selectSchema, "boxNewDirDisabled").Checked = true;
 			next.PerformClick();
@@ -157,6 +175,11 @@ namespace Migration.Tests
 			Assert.True(new SavePasswords().SkipWarning);
 			warning.Close();
 			ForgetWarningChoice();
+		}
+
+		static void ForgetGroups()
+		{
+			Microsoft.Win32.Registry.LocalMachine.DeleteSubKeyTree("Software\\Hewlett-Packard\\MPScanner", false);
 		}
 
 		static void ForgetWarningChoice()

@@ -225,7 +225,7 @@ namespace OBVOVIK
         }
 
         // Write out all fields in registry
-        void LatchSettings()
+        public void LatchSettings()
         {
 
             // Put settings in registry

@@ -414,6 +414,7 @@ namespace OBVOVIK
 				nextButton.Enabled = false;
 				cancelButton.Text = "Done";
 				configGroups.Hide();
+				configGroups.LatchSettings();
 				// 636 is the standard port for LDAP over SSL. The true flag and the group list
 				// mark the group-settings path, while the object path passes false and null.
 				setupDir.Settings(configGroups.directoryAddress, "636", configGroups.dirLogin, configGroups.dirPasswd, "", selectSchema.localAccountsEnabled, selectSchema.directoriesEnabled, true, configGroups.grs);
