@@ -80,12 +80,13 @@ namespace Migration.Tests
 		}
 
 		[Fact]
-		public void ActiveDirectoryInstallPassesTheChecksAndSendsTheFirstSchema()
+		public void ActiveDirectoryInstallPassesTheChecksAndBeginsTheCoreSchema()
 		{
 			string box = RunUpdate(new Results(), "389", StandIns.AdminPassword, false);
 
 			Assert.DoesNotContain("<ERROR", box);
-			// Under Mono the first write (schemaUpdateNow, an int) stops the update here.
+			// Under Mono the schema cache refresh right after this header (schemaUpdateNow, an int)
+			// stops the update before any definition is sent.
 			Assert.Contains("Sending Core schema:", box);
 		}
 
@@ -105,7 +106,8 @@ namespace Migration.Tests
 
 			Assert.Equal(15, box.Split(new[] { "<SUCCESS>" }, StringSplitOptions.None).Length - 1);
 			DirectoryEntry subschema = new DirectoryEntry("LDAP://" + StandIns.Directory + "/" + StandIns.SubschemaDN);
-			Assert.Contains(subschema.Properties["attributeTypes"].Cast<string>(), d => d.StartsWith("( 1.3.6.1.4.1.32473.1.3.1 NAME 'hpqLOMRightLogin'") && d.EndsWith("SINGLE-VALUE )"));
+			Assert.Contains("( 1.3.6.1.4.1.32473.1.3.6 NAME 'hpqLOMRightConfigureSettings' DESC 'Right to administer the device\\27s settings'"
+				+ " SYNTAX 1.3.6.1.4.1.1466.115.121.1.7 SINGLE-VALUE )", subschema.Properties["attributeTypes"].Cast<string>());
 			Assert.Contains("( 1.3.6.1.4.1.32473.1.2.2 NAME 'hpqRole' DESC 'A role that grants rights on devices' SUP group STRUCTURAL"
 				+ " MAY ( hpqTargetMembership $ hpqRoleTimeRestriction $ hpqRoleIPRestrictionDefault $ hpqRoleIPRestrictions ) )",
 				subschema.Properties["objectClasses"].Cast<string>());

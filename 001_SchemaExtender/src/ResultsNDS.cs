@@ -58,6 +58,14 @@ namespace SchemaExtender
 			return list + " )";
 		}
 
+		/// <summary>
+		/// A quoted description of RFC 4512, where a quote is written \27 and a backslash \5C.
+		/// </summary>
+		private static string Quoted(string text)
+		{
+			return "'" + text.Replace("\\", "\\5C").Replace("'", "\\27") + "'";
+		}
+
 		private static string Part(string keyword, XmlNodeList names)
 		{
 			return (names.Count > 0) ? " " + keyword + " " + List(names) : "";
@@ -92,14 +100,14 @@ namespace SchemaExtender
 			foreach (XmlElement attribute in schemaDef.SelectNodes("ATTRIBUTETYPES/ATTRIBUTE"))
 			{
 				AddDefinition(subschema, "attributeTypes", "( " + attribute.GetAttribute("OID")
-					+ " NAME '" + attribute["NAME"].InnerText + "' DESC '" + attribute["DESC"].InnerText
-					+ "' SYNTAX " + attribute.GetAttribute("SYNTAX")
+					+ " NAME '" + attribute["NAME"].InnerText + "' DESC " + Quoted(attribute["DESC"].InnerText)
+					+ " SYNTAX " + attribute.GetAttribute("SYNTAX")
 					+ (attribute.GetAttribute("SINGLE_VALUE").Equals("TRUE") ? " SINGLE-VALUE" : "") + " )");
 			}
 			foreach (XmlElement schemaClass in schemaDef.SelectNodes("OBJECTCLASSES/CLASS"))
 			{
 				AddDefinition(subschema, "objectClasses", "( " + schemaClass.GetAttribute("OID")
-					+ " NAME '" + schemaClass["NAME"].InnerText + "' DESC '" + schemaClass["DESC"].InnerText + "'"
+					+ " NAME '" + schemaClass["NAME"].InnerText + "' DESC " + Quoted(schemaClass["DESC"].InnerText)
 					+ Part("SUP", schemaClass.SelectNodes("SUPERCLASSES/CLASS")) + " " + schemaClass.GetAttribute("TYPE")
 					+ Part("MUST", schemaClass.SelectNodes("MUST/ATTRIBUTE"))
 					+ Part("MAY", schemaClass.SelectNodes("MAY/ATTRIBUTE")) + " )");
