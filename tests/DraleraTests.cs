@@ -105,6 +105,13 @@ namespace Migration.Tests
 			Assert.Equal("riloe2.bin", settings.AspenFirmwarePath);
 			Assert.Equal("ilo.bin", settings.GromitFirmwarePath);
 			Assert.Equal("riloe.bin", settings.ThunderchildFirmwarePath);
+
+			// A missing firmware section leaves its image out; a missing setting is an error.
+			string settingsFile = Settings();
+			File.WriteAllText(settingsFile, File.ReadAllText(settingsFile).Replace("RILOE_CONFIG", "OTHER_CONFIG"));
+			Assert.Equal("", new LocalXML(settingsFile).ThunderchildFirmwarePath);
+			File.WriteAllText(settingsFile, File.ReadAllText(settingsFile).Replace("DIR_SERVER_PORT value=\"389\"", "DIR_SERVER_PORT value=\"x\""));
+			Assert.Throws<FormatException>(() => new LocalXML(settingsFile));
 		}
 
 		[Theory]

@@ -84,10 +84,10 @@ namespace Migration.Tests
 		{
 			string box = RunUpdate(new Results(), "389", StandIns.AdminPassword, false);
 
-			Assert.DoesNotContain("<ERROR", box);
 			// Under Mono the schema cache refresh right after this header (schemaUpdateNow, an int)
-			// stops the update before any definition is sent.
-			Assert.Contains("Sending Core schema:", box);
+			// stops the update before any definition is sent, and the page shows why.
+			Assert.EndsWith("Sending Core schema:" + Environment.NewLine + new string('*', 66) + Environment.NewLine + Environment.NewLine
+				+ "<ERROR: Specified cast is not valid.>" + Environment.NewLine, box);
 		}
 
 		[Fact]
@@ -95,7 +95,7 @@ namespace Migration.Tests
 		{
 			string box = RunUpdate(new Results(), "1", StandIns.AdminPassword, false);
 
-			Assert.Contains("<ERROR: Port not responding.>", box);
+			Assert.EndsWith("<ERROR: Port not responding.>" + Environment.NewLine, box);
 			Assert.DoesNotContain("Sending", box);
 		}
 

@@ -65,8 +65,13 @@ namespace SchemaExtender
 				hklmSKHS.SetValue("useSSL", useSSL.Checked ? "true" : "false");
 				hklmSKHS.SetValue("loginName", loginName.Text);
 				hklmSKHS.Close();
+				hklmSKH.Close();
+				hklmSoftware.Close();
 			}
 			catch(UnauthorizedAccessException)
+			{
+			}
+			catch(System.Security.SecurityException)
 			{
 			}
 		}

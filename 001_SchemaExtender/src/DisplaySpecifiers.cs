@@ -30,6 +30,14 @@ namespace SchemaExtender
 			this.authentication = authentication;
 		}
 		
+		/// <summary>
+		/// LDAP://server/dn, or LDAP://dn for a serverless bind when no server is named.
+		/// </summary>
+		internal static string LdapPath(string server, string dn)
+		{
+			return "LDAP://" + (server.Length > 0 ? server + "/" : "") + dn;
+		}
+
 		private void GetConfigNamingContext()
 		{
 			configDN = null;
@@ -60,7 +68,7 @@ namespace SchemaExtender
 			myLDAPConnection.AuthenticationType = authentication;
 			myLDAPConnection.Password = password;
 			myLDAPConnection.Username = userName;
-			myLDAPConnection.Path = "LDAP://" + directoryServer + "/cn=hpqRole-Display,cn=409,cn=DisplaySpecifiers," + configDN;
+			myLDAPConnection.Path = LdapPath(directoryServer, "cn=hpqRole-Display,cn=409,cn=DisplaySpecifiers," + configDN);
 			// RefreshCache throws when the object cannot be read. The bare catch treats any such
 			// exception as "not there yet" and attempts creation, whose own failure is then
 			// logged.
@@ -74,7 +82,7 @@ namespace SchemaExtender
 			{
 				try
 				{
-					DirectoryEntry ChildEntry = new DirectoryEntry("LDAP://" + directoryServer + "/cn=409,cn=DisplaySpecifiers," + configDN);
+					DirectoryEntry ChildEntry = new DirectoryEntry(LdapPath(directoryServer, "cn=409,cn=DisplaySpecifiers," + configDN));
 					ChildEntry.Password = password;			
 					ChildEntry.Username = userName;			
 					ChildEntry.AuthenticationType = authentication;
@@ -160,7 +168,7 @@ namespace SchemaExtender
 			myLDAPConnection.Password = password;			
 			myLDAPConnection.Username = userName;			
 			myLDAPConnection.AuthenticationType = authentication;
-			myLDAPConnection.Path = "LDAP://" + directoryServer + "/cn=hpqTarget-Display,cn=409,cn=DisplaySpecifiers," + configDN;
+			myLDAPConnection.Path = LdapPath(directoryServer, "cn=hpqTarget-Display,cn=409,cn=DisplaySpecifiers," + configDN);
 			try
 			{
 				myLDAPConnection.RefreshCache();
@@ -171,10 +179,10 @@ namespace SchemaExtender
 			{
 				try 
 				{
-					DirectoryEntry ChildEntry = new DirectoryEntry("LDAP://" + directoryServer + "/cn=409,cn=DisplaySpecifiers," + configDN);
+					DirectoryEntry ChildEntry = new DirectoryEntry(LdapPath(directoryServer, "cn=409,cn=DisplaySpecifiers," + configDN));
 					ChildEntry.Password = password;			
 					ChildEntry.Username = userName;			
-					ChildEntry.AuthenticationType = AuthenticationTypes.ServerBind;
+					ChildEntry.AuthenticationType = authentication;
 					DirectoryEntries entries = ChildEntry.Children;
 					DirectoryEntry displaySpecifier = entries.Add("CN=hpqTarget-Display","Display-Specifier");
 	
@@ -218,7 +226,7 @@ namespace SchemaExtender
 			DirectoryEntry ChildEntry = new DirectoryEntry();
 			ChildEntry.Password = password;			
 			ChildEntry.Username = userName;			
-			ChildEntry.Path = "LDAP://" + directoryServer + "/cn=409,cn=DisplaySpecifiers," + configDN;
+			ChildEntry.Path = LdapPath(directoryServer, "cn=409,cn=DisplaySpecifiers," + configDN);
 			ChildEntry.AuthenticationType = authentication;
 
 			resultsBox.Text += Environment.NewLine;
@@ -277,7 +285,7 @@ namespace SchemaExtender
 			DirectoryEntry ChildEntry = new DirectoryEntry();
 			ChildEntry.Password = password;			
 			ChildEntry.Username = userName;			
-			ChildEntry.Path = "LDAP://" + directoryServer + "/cn=hpqRole," + schemaDN;
+			ChildEntry.Path = LdapPath(directoryServer, "cn=hpqRole," + schemaDN);
 			ChildEntry.AuthenticationType = authentication;
 
 
@@ -305,7 +313,7 @@ namespace SchemaExtender
 			DirectoryEntry hpqTarget = new DirectoryEntry();
 			hpqTarget.Password = password;			
 			hpqTarget.Username = userName;			
-			hpqTarget.Path = "LDAP://" + directoryServer + "/cn=hpqTarget," + schemaDN;
+			hpqTarget.Path = LdapPath(directoryServer, "cn=hpqTarget," + schemaDN);
 			hpqTarget.AuthenticationType = authentication;
 			
 			try
@@ -327,7 +335,7 @@ namespace SchemaExtender
 			DirectoryEntry hpqPolicy = new DirectoryEntry();
 			hpqPolicy.Password = password;			
 			hpqPolicy.Username = userName;			
-			hpqPolicy.Path = "LDAP://" + directoryServer + "/cn=hpqPolicy," + schemaDN;
+			hpqPolicy.Path = LdapPath(directoryServer, "cn=hpqPolicy," + schemaDN);
 			hpqPolicy.AuthenticationType = authentication;
 			
 			try
@@ -351,21 +359,28 @@ namespace SchemaExtender
 		/// <summary>
 		/// The naming contexts must be read first because every later path depends on them.
 		/// "&lt;DONE.&gt;" is written even when individual steps logged warnings or errors, but not
-		/// if an exception escapes a step.
+		/// if an exception escapes a step; that exception is shown as an error instead.
 		/// </summary>
 		private void InstallThread()
 		{
 			resultsBox.Text += "Updating display specifiers." + Environment.NewLine;
 			resultsBox.Text += "-------- ------- ----------" + Environment.NewLine;
 
-			GetConfigNamingContext();
+			try
+			{
+				GetConfigNamingContext();
 
-			InstallhpqRoleDisplay();
-			InstallhpqTargetDisplay();
-			InstallContextMenus();
-			BindAuxClasses();
+				InstallhpqRoleDisplay();
+				InstallhpqTargetDisplay();
+				InstallContextMenus();
+				BindAuxClasses();
 
-			resultsBox.Text += "<DONE.>" + Environment.NewLine;
+				resultsBox.Text += "<DONE.>" + Environment.NewLine;
+			}
+			catch (Exception e)
+			{
+				resultsBox.Text += "<ERROR: " + e.Message + ">" + Environment.NewLine;
+			}
 
 		}
 

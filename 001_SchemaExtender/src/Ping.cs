@@ -146,7 +146,8 @@ namespace NetworkUtils
             // The header is 8 bytes: 1 type, 1 code, 2 checksum, 2 identifier and 2 sequence. For
             // example, 32 data bytes give a 40-byte packet.
             PacketSize = iPingBytes + 8;
-            byte[] icmp_pkt_buffer = new byte[PacketSize];
+            // An odd packet gets a zero byte after it, so the checksum's last word is whole.
+            byte[] icmp_pkt_buffer = new byte[PacketSize + PacketSize % 2];
             int Index = 0;
             // The first pass serializes with the checksum field at 0, because the checksum is
             // computed over the packet with that field zeroed. The second pass writes the result
@@ -265,11 +266,18 @@ namespace NetworkUtils
                     }
                     else if (Received > 0)
                     {
+                        // Only an echo reply (type 0) from the pinged host that carries this
+                        // ping's identifier counts; any other ICMP packet is passed over.
+                        int ipHeader = (recv_buffer[0] & 0x0F) * 4;
+                        if (recv_buffer[ipHeader] != 0 || System.BitConverter.ToUInt16(recv_buffer, ipHeader + 4) != icmpPacket.Identifier
+                            || !((IPEndPoint)endOrgin).Address.Equals(ipEndPoint.Address))
+                            continue;
                         blnRecvSuccess = true;
                         // Elapsed ms from TickCount. A packet arriving later than lngPingTimeout
-                        // counts as a timeout even though data was received.
+                        // counts as a timeout even though data was received, unless the timeout
+                        // is 0 (none).
                         dwStop = Environment.TickCount - dwStart;
-                        if (dwStop > lngPingTimeout)
+                        if (lngPingTimeout > 0 && dwStop > lngPingTimeout)
                         {
                             Console.WriteLine("Request timed out.");
                             blnRecvSuccess = false;

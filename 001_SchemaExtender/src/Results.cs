@@ -96,7 +96,7 @@ namespace SchemaExtender
 		/// </summary>
 		private void InitializeComponent()
 		{
-			this.resultsBox = new System.Windows.Forms.TextBox();
+			this.resultsBox = new ResultsBox();
 			this.SuspendLayout();
 			// 
 			// resultsBox
@@ -353,15 +353,14 @@ namespace SchemaExtender
 							attribOID = reader.GetAttribute("OID");
 							attribOMSyntax = reader.GetAttribute("SYNTAX");
 							attribMUV = reader.GetAttribute("SINGLE_VALUE");
-							// SYNTAX may carry a length bound in braces. Exactly four characters
-							// are removed from the first '{', so
-							// "1.3.6.1.4.1.1466.115.121.1.15{64}" becomes
-							// "1.3.6.1.4.1.1466.115.121.1.15". This assumes a two-digit bound, and
-							// a '{' in the first position is left alone.
+							// SYNTAX may carry a length bound in braces. Everything from the first
+							// '{' is removed, so "1.3.6.1.4.1.1466.115.121.1.15{64}" becomes
+							// "1.3.6.1.4.1.1466.115.121.1.15", whatever the bound's length, and a
+							// '{' in the first position is left alone.
 							int index = attribOMSyntax.IndexOf('{');
 							if (index > 0)
 							{
-								attribOMSyntax = attribOMSyntax.Remove(index, 4);
+								attribOMSyntax = attribOMSyntax.Remove(index);
 							}
 						}
 						else if (reader.Name.Equals("NAME"))
@@ -398,7 +397,7 @@ namespace SchemaExtender
 								newAttribute.Properties["showInAdvancedViewOnly"].Add(false);
 
 								// Only the exact string TRUE makes the attribute single-valued.
-								if (attribMUV.Equals("TRUE"))
+								if ("TRUE".Equals(attribMUV))
 									newAttribute.Properties["isSingleValued"].Add(true);
 								else
 									newAttribute.Properties["isSingleValued"].Add(false);
@@ -482,7 +481,7 @@ namespace SchemaExtender
 							// The first end tag of any kind ends the list, so the CLASS entries
 							// inside must be empty elements such as <CLASS NAME="top"/>.
 							bool done = false;
-							while ((reader.Read()) && (done == false))
+							while ((done == false) && (reader.Read()))
 							{
 								switch (reader.NodeType)
 								{
@@ -503,7 +502,7 @@ namespace SchemaExtender
 						else if (reader.Name.Equals("MAY"))
 						{
 							bool done = false;
-							while ((reader.Read()) && (done == false))
+							while ((done == false) && (reader.Read()))
 							{
 								switch (reader.NodeType)
 								{
@@ -524,7 +523,7 @@ namespace SchemaExtender
 						else if (reader.Name.Equals("MUST"))
 						{
 							bool done = false;
-							while ((reader.Read()) && (done == false))
+							while ((done == false) && (reader.Read()))
 							{
 								switch (reader.NodeType)
 								{
@@ -649,8 +648,9 @@ namespace SchemaExtender
 							throw E;
 						}
 						// directoryServer already carries ":port" here, so the path is the server,
-						// the port and then the schema naming context.
-						DirectoryEntry schemaRoot = new DirectoryEntry("LDAP://" + directoryServer + "/" + schemaDN);
+						// the port and then the schema naming context (or that context alone
+						// for a serverless bind).
+						DirectoryEntry schemaRoot = new DirectoryEntry(DisplaySpecifiers.LdapPath(directoryServer, schemaDN));
 						schemaRoot.Password = this.password;
 						schemaRoot.Username = this.userName;
 						schemaRoot.AuthenticationType = authentication;
@@ -665,7 +665,7 @@ namespace SchemaExtender
 							Exception E = new Exception("Invalid XML file");
 							throw E;
 						}
-						DirectoryEntry schemaRoot = new DirectoryEntry("LDAP://" + directoryServer + "/" + schemaDN);
+						DirectoryEntry schemaRoot = new DirectoryEntry(DisplaySpecifiers.LdapPath(directoryServer, schemaDN));
 						schemaRoot.Password = this.password;
 						schemaRoot.Username = this.userName;
 						schemaRoot.AuthenticationType = authentication;
@@ -707,6 +707,7 @@ namespace SchemaExtender
 						// named in the file.
 						inputReader.XmlResolver = null;
 						ExtendSchema(inputReader);
+						inputReader.Close();
 						resultsBox.Text += Environment.NewLine;
 					}
 				}
@@ -714,8 +715,11 @@ namespace SchemaExtender
 				DisplaySpecifiers displaySpecifier = new DisplaySpecifiers(directoryServer, authentication, userName, password, ref resultsBox);
 				displaySpecifier.Install();
 			}
-			catch
+			catch (Exception e)
 			{
+				// An error that no step has shown already is shown here.
+				if (resultsBox.Text.IndexOf("<ERROR") == -1)
+					resultsBox.Text += "<ERROR: " + e.Message + ">" + Environment.NewLine;
 			}
 			finally
 			{
@@ -759,6 +763,30 @@ namespace SchemaExtender
 			get
 			{
 				return ("This page shows the results of updating the schema in Active Directory.");
+			}
+		}
+	}
+
+	/// <summary>
+	/// The results text box. The update and DisplaySpecifiers write it from their own threads,
+	/// so its text is read and written on the thread that owns the box.
+	/// </summary>
+	public class ResultsBox : TextBox
+	{
+		public override string Text
+		{
+			get
+			{
+				if (InvokeRequired)
+					return (string)Invoke(new Func<string>(() => base.Text));
+				return base.Text;
+			}
+			set
+			{
+				if (InvokeRequired)
+					Invoke(new MethodInvoker(() => base.Text = value));
+				else
+					base.Text = value;
 			}
 		}
 	}

@@ -71,6 +71,8 @@ namespace OBVOVIK
 			{
 				System.Diagnostics.Trace.WriteLine("ConfigureOne: " + ipAddress + " does not respind to Ping.");
 				ShowStatus(ipAddress + " does not respond to Ping.");
+				if (logFile != null)
+					logFile.Close();
 				return;
 			}
 
@@ -149,8 +151,8 @@ namespace OBVOVIK
 
 				// Write the directory settings
 				System.Diagnostics.Trace.WriteLine("ConfigureOne: Writing directory settings.");
-				// Up to 20 tries 10 seconds apart. If every try fails the loop ends without an
-				// error and the directory step still runs.
+				// Up to 20 tries 10 seconds apart. If every try fails the last error ends the run
+				// before the directory step.
 				for (int wait = 0; wait < 20; wait++) 
 				{
 					try 
@@ -160,6 +162,8 @@ namespace OBVOVIK
 					} 
 					catch 
 					{
+						if (wait == 19)
+							throw;
 						// 10 seconds for the next try
 						System.Threading.Thread.Sleep(10000);
 					}

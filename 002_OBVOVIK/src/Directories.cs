@@ -137,9 +137,9 @@ namespace OBVOVIK
 			// below.
 			GetDirectoryServer();
 
-			// Active Directory binds add Secure; eDirectory binds use a plain server bind.
+			// Active Directory binds add Secure; eDirectory binds go over SSL.
 			if (eDirectory)
-				this.authentication = AuthenticationTypes.ServerBind;
+				this.authentication = AuthenticationTypes.ServerBind | AuthenticationTypes.SecureSocketsLayer;
 			else
 				this.authentication = AuthenticationTypes.ServerBind | AuthenticationTypes.Secure;
 			
@@ -279,9 +279,9 @@ namespace OBVOVIK
 		}
 
 		/// <summary>
-		/// Builds "S-revision-authority-sub1-sub2..." using byte 0 as the revision and byte 7 as
-		/// the sub-authority count. Sub-authorities are read as 4-byte little-endian values from
-		/// offset 8, 12, 16 and so on.
+		/// Builds "S-revision-authority-sub1-sub2..." using byte 0 as the revision, byte 1 as the
+		/// sub-authority count and bytes 2 to 7 as the authority. Sub-authorities are read as
+		/// 4-byte little-endian values from offset 8, 12, 16 and so on.
 		/// </summary>
 		private string ConvertByteToStringSid (byte[] sidBytes) 
 		{
@@ -293,31 +293,31 @@ namespace OBVOVIK
 				// Add SID revision.
 				strSid.Append (sidBytes[0].ToString());
 				// next six bytes are SID authority value
-				if (sidBytes[6] != 0 || sidBytes[5] != 0) 
+				if (sidBytes[2] != 0 || sidBytes[3] != 0) 
 				{
-					string strAuthority = String.Format("0x{0:2x}{1:2x}{2:2x}{3:2x}{4:2x}{5:2x}",
-						(Int16) sidBytes[1],
+					string strAuthority = String.Format("0x{0:x2}{1:x2}{2:x2}{3:x2}{4:x2}{5:x2}",
 						(Int16) sidBytes[2],
 						(Int16) sidBytes[3],
 						(Int16) sidBytes[4],
 						(Int16) sidBytes[5],
-						(Int16) sidBytes[6]);
+						(Int16) sidBytes[6],
+						(Int16) sidBytes[7]);
 					strSid.Append ("-");
 					strSid.Append (strAuthority);
 				} 
 				else 
 				{
-					// Bytes 1 to 4 are combined little-endian, e.g. 05 00 00 00 gives 5.
-					Int64 iVal = (Int32) (sidBytes[1]) +
-						(Int32) (sidBytes[2] << 8) +
-						(Int32) (sidBytes[3] << 16) +
-						(Int32) (sidBytes[4] << 24);
+					// Bytes 4 to 7 are combined big-endian, e.g. 00 00 00 05 gives 5.
+					Int64 iVal = (Int64) (sidBytes[7]) +
+						(Int64) (sidBytes[6] << 8) +
+						(Int64) (sidBytes[5] << 16) +
+						((Int64) sidBytes[4] << 24);
 					strSid.Append ("-");
 					strSid.Append (iVal.ToString());
 				}
 			
 				// get number of remaining sub-authorities
-				Int32 iSubAuthCount = Convert.ToInt32 (sidBytes[7]);
+				Int32 iSubAuthCount = Convert.ToInt32 (sidBytes[1]);
 				
 				Int32 iSubAuth;
 				Int32 iIndex = 0;

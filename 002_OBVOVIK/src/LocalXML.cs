@@ -77,7 +77,12 @@ namespace OBVOVIK
 				thunderchildFirmwarePath = GetFirmwarePath("RILOE_CONFIG", line);
 			}
 
-			catch{}
+			catch
+			{
+				// A missing firmware section leaves its path empty; a missing setting ends the run.
+				if (dirRole == null)
+					throw;
+			}
 		}
 
 		private string GetFirmwarePath(string mpName, string buffer)

@@ -210,8 +210,13 @@ namespace OBVOVIK
 				do
 				{
 					//Secure streams may not allow us to read larger blocks, so
-					//always do subsequent reads into the remaining buffer space
+					//always do subsequent reads into the remaining buffer space,
+					//doubling the buffer whenever it fills
+					if(bytesRcvd == buf.Length)
+						Array.Resize(ref buf, buf.Length * 2);
 					seg = tcpSession.Receive(buf, bytesRcvd, buf.Length-bytesRcvd, SocketFlags.None);
+					if(seg.Count == 0)
+						throw new Exception("Connection closed before the end of the reply.");
 					
 					//Count how many bytes we received (absolute position in the buffer)
 					bytesRcvd += seg.Count;

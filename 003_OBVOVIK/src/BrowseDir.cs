@@ -39,7 +39,7 @@ namespace OBVOVIK
 		/// <summary>
 		/// Reads defaultNamingContext from RootDSE to tell the directory kind. If it reads, the
 		/// server is treated as Active Directory and binds use Secure|ServerBind. If it fails, it
-		/// is treated as eDirectory and binds use ServerBind only. This must run before any
+		/// is treated as eDirectory and binds use ServerBind over SSL. This must run before any
 		/// RefreshListView call, because it sets the authentication used there.
 		/// </summary>
 		private string GetDirectoryServer()
@@ -60,7 +60,7 @@ namespace OBVOVIK
 			}
 			catch
 			{
-				authentication = AuthenticationTypes.ServerBind;
+				authentication = AuthenticationTypes.ServerBind | AuthenticationTypes.SecureSocketsLayer;
 				eDirectory = true;
 				System.Diagnostics.Trace.WriteLine("This directory is EDirectory");
 			}

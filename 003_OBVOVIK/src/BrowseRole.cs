@@ -84,7 +84,7 @@ namespace OBVOVIK
 		/// <summary>
 		/// Probes the server's RootDSE for defaultNamingContext. If it can be read, binding uses
 		/// Secure plus ServerBind. If the read throws, the server is treated as eDirectory and
-		/// binding uses ServerBind alone.
+		/// binding uses ServerBind over SSL.
 		/// </summary>
 		private void GetDirectoryServer()
 		{
@@ -101,7 +101,7 @@ namespace OBVOVIK
 			}
 			catch
 			{
-				authentication = AuthenticationTypes.ServerBind;
+				authentication = AuthenticationTypes.ServerBind | AuthenticationTypes.SecureSocketsLayer;
 				eDirectory = true;
 				Trace.WriteLine("This directory is EDirectory");
 			}

@@ -125,8 +125,7 @@ namespace OBVOVIK
             key.SetValue(keyName, sPrivs);
         }
 
-        // Assumes checkboxes start out unchecked. Gets values
-        // from registry and initializes checkboxes to match
+        // Gets values from registry and sets checkboxes to match
         void SetPrivs(string keyName,
                       ref RegistryKey key,
                       ref CheckBox cbAdmin,
@@ -143,8 +142,9 @@ namespace OBVOVIK
             // Example: "21" is 1 + 4 + 16, which checks admin, power and config.
             uint privs = System.Convert.ToUInt32(privStr, 10);
     
-            // Boxes are only ever checked here, never cleared, so a box the designer starts as
-            // checked (all of tab 1 and some of tab 2) stays checked even when its bit is 0.
+            // Every box is cleared first, so a box the designer starts as checked (all of tab 1
+            // and some of tab 2) is checked again only when its bit is set.
+            cbAdmin.Checked = cbRemcons.Checked = cbPower.Checked = cbMedia.Checked = cbConfig.Checked = false;
             if ((privs & 1u) != 0) {
                 cbAdmin.Checked = true;
             }
@@ -209,14 +209,20 @@ namespace OBVOVIK
                              ref adminBox5, ref rcBox5,
                              ref powerBox5, ref mediaBox5,
                              ref configBox5);
-                    // Group values are read only after the five privilege masks, so a missing mask
-                    // also leaves all six names empty.
+                    // Group values are read only after the first five privilege masks, so a missing
+                    // mask also leaves all six names empty. The sixth mask comes last, so settings
+                    // saved without it keep their names.
                     textBoxDn1.Text = key.GetValue("groupDN1").ToString();
                     textBoxDn2.Text = key.GetValue("groupDN2").ToString();
                     textBoxDn3.Text = key.GetValue("groupDN3").ToString();
                     textBoxDn4.Text = key.GetValue("groupDN4").ToString();
                     textBoxDn5.Text = key.GetValue("groupDN5").ToString();
                     textBoxDn6.Text = key.GetValue("groupDN6").ToString();
+                    SetPrivs("groupPriv6", ref key,
+                             ref adminBox6, ref rcBox6,
+                             ref powerBox6, ref mediaBox6,
+                             ref configBox6);
+                    key.Close();
                 }
             }
             catch {
@@ -233,8 +239,8 @@ namespace OBVOVIK
                 // Software is opened writable so the subkeys below it can be made; CreateSubKey
                 // opens each one if it already exists.
                 RegistryKey hklm = Microsoft.Win32.Registry.LocalMachine;
-                // Only an access failure is swallowed, leaving the settings unsaved with no
-                // message; any other error goes to the caller.
+                // Only an access or security failure is swallowed, leaving the settings unsaved
+                // with no message; any other error goes to the caller.
                 RegistryKey key = hklm.OpenSubKey("Software", true);
                 RegistryKey hpKey = key.CreateSubKey("Hewlett-Packard");
                 RegistryKey thisKey = hpKey.CreateSubKey("MPScanner");
@@ -268,14 +274,22 @@ namespace OBVOVIK
                            ref adminBox5, ref rcBox5,
                            ref powerBox5, ref mediaBox5,
                            ref configBox5);
+                LatchPrivs("groupPriv6", ref thisKey,
+                           ref adminBox6, ref rcBox6,
+                           ref powerBox6, ref mediaBox6,
+                           ref configBox6);
 
                 thisKey.SetValue("dirAddress", dirAddress.Text);
                 thisKey.SetValue("dirLoginName", dirLoginName.Text);
 
                 // Closing the leaf key flushes the values written above.
                 thisKey.Close();
+                hpKey.Close();
+                key.Close();
             }
             catch (System.UnauthorizedAccessException) {
+            }
+            catch (System.Security.SecurityException) {
             }
         }
 

@@ -42,7 +42,7 @@ namespace OBVOVIK
 			lock (this)
 			{
 				m_count--;
-				Monitor.Pulse(this);
+				Monitor.PulseAll(this);
 			}
 		}
 	}

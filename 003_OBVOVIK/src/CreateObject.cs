@@ -420,7 +420,7 @@ namespace OBVOVIK{
                 //Registry
                 Microsoft.Win32.RegistryKey regKey = Microsoft.Win32.Registry.LocalMachine;
                 // Writes under HKEY_LOCAL_MACHINE\Software, creating the vendor and product keys
-                // if they are absent. Only a denied-access failure is ignored.
+                // if they are absent. Only a denied-access or security failure is ignored.
                 Microsoft.Win32.RegistryKey regKey1 = regKey.OpenSubKey("Software", true);
                 Microsoft.Win32.RegistryKey regCom = regKey1.CreateSubKey("ExampleVendor");
                 Microsoft.Win32.RegistryKey regAgent = regCom.CreateSubKey("MPScanner");
@@ -430,7 +430,10 @@ namespace OBVOVIK{
                 regAgent.SetValue("dirLoginName", this.dirLoginName.Text);
                 regAgent.SetValue("dirPort", this.dirPort.Text);
                 regAgent.Close();
+                regCom.Close();
+                regKey1.Close();
             }catch(UnauthorizedAccessException){}
+            catch(System.Security.SecurityException){}
         }
 
         /// <summary>

@@ -121,7 +121,7 @@ namespace OBVOVIK
 			GetDirectoryServer();
 
 			if (eDirectory)
-				authentication = AuthenticationTypes.ServerBind;
+				authentication = AuthenticationTypes.ServerBind | AuthenticationTypes.SecureSocketsLayer;
 			else 
 				authentication = AuthenticationTypes.Secure | AuthenticationTypes.ServerBind;
 		}
@@ -159,36 +159,36 @@ namespace OBVOVIK
 			{
 				// Add SID revision.
 				strSid.Append(sidBytes[0].ToString());
-				// When either of the two high authority bytes is set, the authority is written in
-				// hex instead of decimal.
-				if (sidBytes[6] != 0 || sidBytes[5] != 0) 
+				// When either of the two high authority bytes (2 and 3) is set, the authority is
+				// written in hex instead of decimal.
+				if (sidBytes[2] != 0 || sidBytes[3] != 0) 
 				{
 					string strTemp = 
-					String.Format("0x{0:2x}{1:2x}{2:2x}{3:2x}{4:2x}{5:2x}", 
-						(Int16)sidBytes[1],
+					String.Format("0x{0:x2}{1:x2}{2:x2}{3:x2}{4:x2}{5:x2}", 
 						(Int16)sidBytes[2],
 						(Int16)sidBytes[3],
 						(Int16)sidBytes[4],
 						(Int16)sidBytes[5],
-						(Int16)sidBytes[6]);
+						(Int16)sidBytes[6],
+						(Int16)sidBytes[7]);
 					strSid.Append("-");
 					strSid.Append(strTemp);
 				} 
 				else 
 				{
-					// In this branch the authority value is assembled from bytes 1 to 4 with byte
-					// 1 as the least significant.
+					// In this branch the authority value is assembled from bytes 4 to 7 with byte
+					// 7 as the least significant.
 					Int64 iVal = 
-						(Int64)(sidBytes[1]) + 
-						(Int64)(sidBytes[2]<<8) +
-						(Int64)(sidBytes[3]<<16) +
-						(Int64)(sidBytes[4]<<24);
+						(Int64)(sidBytes[7]) + 
+						(Int64)(sidBytes[6]<<8) +
+						(Int64)(sidBytes[5]<<16) +
+						((Int64)sidBytes[4]<<24);
 					strSid.Append("-");
 					strSid.Append(iVal.ToString());
 				}
 
 				// Get sub authority count...
-				int iSubAuthorityCount = Convert.ToInt32(sidBytes[7]);
+				int iSubAuthorityCount = Convert.ToInt32(sidBytes[1]);
 				int iSubAuthorityOffset = 0;
 				int i = 0;
 				UInt32 iSubAuthority = 0;

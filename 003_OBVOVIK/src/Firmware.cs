@@ -59,6 +59,7 @@ public class Firmware : System.Windows.Forms.UserControl {
 			    ilo2Box.Text = key.GetValue("ilo2FwPath").ToString();
 			    riloeBox.Text = key.GetValue("riloeFwPath").ToString();
 			    riloe2Box.Text = key.GetValue("riloe2FwPath").ToString();
+			    key.Close();
 			}
 		} catch {
 		}
@@ -398,8 +399,8 @@ private void LatchSettings() {
 	try {
 		RegistryKey root = Registry.LocalMachine;
 		// Opening Software for writing needs administrator rights. Only
-		// UnauthorizedAccessException is caught here, so other registry errors reach the click
-		// handler.
+		// UnauthorizedAccessException and SecurityException are caught here, so other registry
+		// errors reach the click handler.
 		RegistryKey key = root.OpenSubKey("Software", true);
 		RegistryKey key2 = key.CreateSubKey("MellaDor");
 		RegistryKey key3 = key2.CreateSubKey("MPScanner");
@@ -408,7 +409,10 @@ private void LatchSettings() {
 		key3.SetValue("riloeFwPath",	riloeBox.Text);
 		key3.SetValue("riloe2FwPath",	riloe2Box.Text);
 		key3.Close();
+		key2.Close();
+		key.Close();
 	} catch (UnauthorizedAccessException) {
+	} catch (System.Security.SecurityException) {
 	}
 }
 

@@ -62,6 +62,7 @@ namespace OBVOVIK
 					if (key == "NETWORK") useNetworkButton.Checked = true;
 					else if (key == "DNS") useDNSButton.Checked = true;
 					else if (key == "CREATE") createNamesButton.Checked = true;
+					sk1.Close();
 				}
 			}
 			catch{}
@@ -493,10 +494,15 @@ namespace OBVOVIK
 				else sk3.SetValue("nameScheme", "CREATE");
 
 				sk3.Close();
+				sk2.Close();
+				sk1.Close();
 			}
 			catch(UnauthorizedAccessException)
 			{
 				;
+			}
+			catch(System.Security.SecurityException)
+			{
 			}
 		}
 

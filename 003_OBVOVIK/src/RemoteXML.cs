@@ -3,6 +3,7 @@
 using System;
 using System.Text;
 using System.Text.RegularExpressions;
+using System.Security;
 using System.Windows.Forms;
 using System.IO;
 using System.Threading;
@@ -181,7 +182,7 @@ namespace OBVOVIK
                 // decides which directory features may be written.
                 string res = SendLine( "<?xml version=\"1.0\"?>" + Environment.NewLine );
                 string Version = GetXmlValue("RIBCL VERSION", res); 
-                ribClVer = Convert.ToDouble(Version);
+                ribClVer = Convert.ToDouble(Version, System.Globalization.CultureInfo.InvariantCulture);
                 Trace.WriteLine("VERSION IS: " + ribClVer);
 
             }
@@ -289,14 +290,18 @@ namespace OBVOVIK
                 while (true)
                 {
                     // Each read appends after the bytes already held, so the response builds up in
-                    // the one 2048-byte buffer until a closing RIBCL tag appears anywhere in the
-                    // text gathered so far.
+                    // the buffer, doubled whenever it fills, until a closing RIBCL tag appears
+                    // anywhere in the text gathered so far.
+                    if (totalCount == respBuf.Length)
+                        Array.Resize(ref respBuf, respBuf.Length * 2);
                     Segment seg = tcpSession.Receive( respBuf, totalCount, respBuf.Length - totalCount, 0 );
+                    if (seg.Count == 0)
+                        throw new Exception("Connection closed before the end of the reply.");
                     totalCount += seg.Count;
                     result = enc.GetString(respBuf, 0, totalCount);
                     // A reply counts as complete when it holds either "</RIBCL>" or
-                    // "<END_RIBCL/>". Until one arrives the loop keeps reading, bounded only by
-                    // the receive timeout.
+                    // "<END_RIBCL/>". Until one arrives the loop keeps reading, bounded by the
+                    // receive timeout and the end of the connection.
                     if (result.IndexOf("</RIBCL>") != -1 || result.IndexOf("<END_RIBCL/>") != -1) 
                         break;
                 }
@@ -398,8 +403,8 @@ namespace OBVOVIK
             // Each part of the RIBCL document is sent line by line and must come back with status
             // 0X0000 before the next line is sent.
             SendLine( "<RIBCL VERSION=\"1.2\">" + Environment.NewLine );
-            SendLine( "  <LOGIN USER_LOGIN=\"" + loginName
-                    + "\" PASSWORD=\"" + password
+            SendLine( "  <LOGIN USER_LOGIN=\"" + SecurityElement.Escape(loginName)
+                    + "\" PASSWORD=\"" + SecurityElement.Escape(password)
                     + "\">" + Environment.NewLine );
             SendLine( "    <RIB_INFO MODE = \"write\">" + Environment.NewLine );
             // The image has to go inside the open RIB_INFO write block. Reordering these lines
@@ -426,8 +431,8 @@ namespace OBVOVIK
                 throw new Exception("Schema-free not supported.");
 
             SendLine( "<RIBCL VERSION=\"2.20\">" + Environment.NewLine );
-            SendLine( "  <LOGIN USER_LOGIN=\"" + loginName
-                    + "\" PASSWORD=\"" + password
+            SendLine( "  <LOGIN USER_LOGIN=\"" + SecurityElement.Escape(loginName)
+                    + "\" PASSWORD=\"" + SecurityElement.Escape(password)
                     + "\">" + Environment.NewLine );
             SendLine( "    <DIR_INFO MODE = \"write\">" + Environment.NewLine );
             SendLine( "    <MOD_DIR_CONFIG>" + Environment.NewLine );
@@ -446,11 +451,11 @@ namespace OBVOVIK
             {
                 SendLine("      <DIR_SERVER_ADDRESS value= \"" + dirAddress + "\"/>" + Environment.NewLine);
                 SendLine("      <DIR_SERVER_PORT value= \"" + dirPort + "\"/>" + Environment.NewLine);
-                SendLine("      <DIR_OBJECT_DN value= \"" + objectDN + "\"/>" + Environment.NewLine);
-                SendLine("      <DIR_OBJECT_PASSWORD value= \"" + ribPassword + "\"/>" + Environment.NewLine);
-                SendLine("      <DIR_USER_CONTEXT_1 value= \"" + context1 + "\"/>" + Environment.NewLine);
-                SendLine("      <DIR_USER_CONTEXT_2 value= \"" + context2 + "\"/>" + Environment.NewLine);
-                SendLine("      <DIR_USER_CONTEXT_3 value= \"" + context3 + "\"/>" + Environment.NewLine);
+                SendLine("      <DIR_OBJECT_DN value= \"" + SecurityElement.Escape(objectDN) + "\"/>" + Environment.NewLine);
+                SendLine("      <DIR_OBJECT_PASSWORD value= \"" + SecurityElement.Escape(ribPassword) + "\"/>" + Environment.NewLine);
+                SendLine("      <DIR_USER_CONTEXT_1 value= \"" + SecurityElement.Escape(context1) + "\"/>" + Environment.NewLine);
+                SendLine("      <DIR_USER_CONTEXT_2 value= \"" + SecurityElement.Escape(context2) + "\"/>" + Environment.NewLine);
+                SendLine("      <DIR_USER_CONTEXT_3 value= \"" + SecurityElement.Escape(context3) + "\"/>" + Environment.NewLine);
                 // Below 2.22 the group-account settings are never sent at all, whether schemaless
                 // is set or not.
                 if (ribClVer >= 2.22)
@@ -465,27 +470,27 @@ namespace OBVOVIK
                         // six entries with non-null dn and priv strings. An empty string skips
                         // only that one setting.
                         if (gs[0].dn.Length>0)
-                            SendLine("   <DIR_GRPACCT1_NAME value= \"" + gs[0].dn + "\"/>" + Environment.NewLine);
+                            SendLine("   <DIR_GRPACCT1_NAME value= \"" + SecurityElement.Escape(gs[0].dn) + "\"/>" + Environment.NewLine);
                         if (gs[0].priv.Length>0)
                             SendLine("   <DIR_GRPACCT1_PRIV value= \"" + gs[0].priv + "\"/>" + Environment.NewLine);
                         if (gs[1].dn.Length>0)
-                            SendLine("   <DIR_GRPACCT2_NAME value= \"" + gs[1].dn + "\"/>" + Environment.NewLine);
+                            SendLine("   <DIR_GRPACCT2_NAME value= \"" + SecurityElement.Escape(gs[1].dn) + "\"/>" + Environment.NewLine);
                         if (gs[1].priv.Length>0)
                             SendLine("   <DIR_GRPACCT2_PRIV value= \"" + gs[1].priv + "\"/>" + Environment.NewLine);
                         if (gs[2].dn.Length>0)
-                            SendLine("   <DIR_GRPACCT3_NAME value= \"" + gs[2].dn + "\"/>" + Environment.NewLine);
+                            SendLine("   <DIR_GRPACCT3_NAME value= \"" + SecurityElement.Escape(gs[2].dn) + "\"/>" + Environment.NewLine);
                         if (gs[2].priv.Length>0)
                             SendLine("   <DIR_GRPACCT3_PRIV value= \"" + gs[2].priv + "\"/>" + Environment.NewLine);
                         if (gs[3].dn.Length>0)
-                            SendLine("   <DIR_GRPACCT4_NAME value= \"" + gs[3].dn + "\"/>" + Environment.NewLine);
+                            SendLine("   <DIR_GRPACCT4_NAME value= \"" + SecurityElement.Escape(gs[3].dn) + "\"/>" + Environment.NewLine);
                         if (gs[3].priv.Length>0)
                             SendLine("   <DIR_GRPACCT4_PRIV value= \"" + gs[3].priv + "\"/>" + Environment.NewLine);
                         if (gs[4].dn.Length>0)
-                            SendLine("   <DIR_GRPACCT5_NAME value= \"" + gs[4].dn + "\"/>" + Environment.NewLine);
+                            SendLine("   <DIR_GRPACCT5_NAME value= \"" + SecurityElement.Escape(gs[4].dn) + "\"/>" + Environment.NewLine);
                         if (gs[4].priv.Length>0)
                             SendLine("   <DIR_GRPACCT5_PRIV value= \"" + gs[4].priv + "\"/>" + Environment.NewLine);
                         if (gs[5].dn.Length>0)
-                            SendLine("   <DIR_GRPACCT6_NAME value= \"" + gs[5].dn + "\"/>" + Environment.NewLine);
+                            SendLine("   <DIR_GRPACCT6_NAME value= \"" + SecurityElement.Escape(gs[5].dn) + "\"/>" + Environment.NewLine);
                         if (gs[5].priv.Length>0)
                             SendLine("   <DIR_GRPACCT6_PRIV value= \"" + gs[5].priv + "\"/>" + Environment.NewLine);
                         // Group accounts are enabled only after all names and privileges have been
@@ -519,8 +524,8 @@ namespace OBVOVIK
             try
             {
                 SendLine( "<RIBCL VERSION=\"1.2\">" + Environment.NewLine );
-                SendLine( "  <LOGIN USER_LOGIN=\"" + loginName
-                        + "\" PASSWORD=\"" + password
+                SendLine( "  <LOGIN USER_LOGIN=\"" + SecurityElement.Escape(loginName)
+                        + "\" PASSWORD=\"" + SecurityElement.Escape(password)
                         + "\">" + Environment.NewLine );
                 SendLine( "    <RIB_INFO MODE=\"read\">" + Environment.NewLine );
                 xmlVersion = SendLine( "      <GET_FW_VERSION />" + Environment.NewLine );

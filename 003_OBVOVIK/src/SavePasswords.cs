@@ -120,8 +120,13 @@ namespace OBVOVIK
 				Microsoft.Win32.RegistryKey hklmSKHS = hklmSKH.CreateSubKey("MPScanner");
 				hklmSKHS.SetValue("skipPasswordWarning", "true");
 				hklmSKHS.Close();
+				hklmSKH.Close();
+				hklmSoftware.Close();
 			}
 			catch(UnauthorizedAccessException)
+			{
+			}
+			catch(System.Security.SecurityException)
 			{
 			}
 		}

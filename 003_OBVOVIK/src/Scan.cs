@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Text.RegularExpressions;
 using System.ComponentModel;
 using System.DirectoryServices;
 using System.Threading;
@@ -476,8 +477,13 @@ namespace OBVOVIK
 				}
 			}
 		
-			// When dispatch stops early, the semaphore count is still the full original queue
-			// size, so B waits on addresses that were never queued.
+			// When dispatch stops early, the addresses never queued are counted off here, so B
+			// waits only for the work items already queued.
+			while(addressQueue.Count > 0)
+			{
+				addressQueue.Dequeue();
+				semaphore.V();
+			}
 			semaphore.B();
 			statusBar.Text = "Done.";
 			startButton.Enabled = true;
@@ -574,7 +580,9 @@ namespace OBVOVIK
 		{
 			string[] tokens = address.Split('.');
 
-			if(tokens.Length != 4)
+			// Only a last part of two numbers joined by '-' makes a range; any other name with
+			// a '-', such as a DNS name, is tried as it is.
+			if(tokens.Length != 4 || !Regex.IsMatch(tokens[3], @"^\d+-\d+$"))
 			{
 				Enqueue(address);
 				return;
@@ -653,9 +661,9 @@ namespace OBVOVIK
 					{
 						if(tokens[3] == "*")
 						{
-							// The last octet runs 1 to 253, so both the .0 and .255 ends are
-							// skipped. For example, 192.170.1.* queues 253 addresses.
-							for(int j = 1; j < 254; j++)
+							// The last octet runs 1 to 254, so both the .0 and .255 ends are
+							// skipped. For example, 192.170.1.* queues 254 addresses.
+							for(int j = 1; j < 255; j++)
 							{
 								text = tokens[0] + "." + tokens[1] + "." + i + "." + j;
 								Enqueue(text);
@@ -683,7 +691,7 @@ namespace OBVOVIK
 
 					if(tokens[3] == "*")
 					{
-						for(int j = 1; j < 254; j++)
+						for(int j = 1; j < 255; j++)
 						{
 							text = tokens[0] + "." + tokens[1] + "." + tokens[2] + "." + j;
 							Enqueue(text);
@@ -737,16 +745,22 @@ namespace OBVOVIK
 			try
 			{
 				Microsoft.Win32.RegistryKey hklm = Microsoft.Win32.Registry.LocalMachine;
-				// Writing under HKLM needs write access. Only UnauthorizedAccessException is
-				// caught, so that a non-admin user can still scan without saving settings.
+				// Writing under HKLM needs write access. Only UnauthorizedAccessException and
+				// SecurityException are caught, so that a non-admin user can still scan without
+				// saving settings.
 				Microsoft.Win32.RegistryKey hklmSoftware = hklm.OpenSubKey("Software", true);
 				Microsoft.Win32.RegistryKey hklmSKH = hklmSoftware.CreateSubKey("MellaDor");
 				Microsoft.Win32.RegistryKey hklmSKHS = hklmSKH.CreateSubKey("MPScanner");
 				hklmSKHS.SetValue("addresses", addressBox.Text);
 				hklmSKHS.SetValue("loginName", loginName.Text);
 				hklmSKHS.Close();
+				hklmSKH.Close();
+				hklmSoftware.Close();
 			}
 			catch(UnauthorizedAccessException)
+			{
+			}
+			catch(System.Security.SecurityException)
 			{
 			}
 		}

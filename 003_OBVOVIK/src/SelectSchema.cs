@@ -141,6 +141,7 @@ namespace OBVOVIK
 					} else {
 						boxHPSchema.Checked = false;
 					}
+					subkey.Close();
 				}
 			}
 			catch
@@ -448,7 +449,7 @@ namespace OBVOVIK
 				Microsoft.Win32.RegistryKey OurKey = Microsoft.Win32.Registry.LocalMachine;
 
 				// Opening Software for writing needs rights to the machine hive; only a denied
-				// write is caught, so other failures propagate.
+				// write or a security failure is caught, so other failures propagate.
 				Microsoft.Win32.RegistryKey subkey = OurKey.OpenSubKey("Software",true);
 				Microsoft.Win32.RegistryKey sub2key = subkey.CreateSubKey("MellaDor");
 				Microsoft.Win32.RegistryKey newkey = sub2key.CreateSubKey("MPScanner");
@@ -481,8 +482,11 @@ namespace OBVOVIK
 					newkey.SetValue("localEnabled", "false");
 				}
 				newkey.Close();
+				sub2key.Close();
+				subkey.Close();
 			} catch (UnauthorizedAccessException) {
 
+			} catch (System.Security.SecurityException) {
 			}
 		}
 

@@ -320,8 +320,8 @@ namespace OBVOVIK
 			{
 				RegistryKey local = Registry.LocalMachine;
 				// Opening Software for write under HKLM needs admin rights. Without them this
-				// throws UnauthorizedAccessException, which is swallowed, so the contexts are
-				// simply not saved.
+				// throws UnauthorizedAccessException or SecurityException, which is swallowed, so
+				// the contexts are simply not saved.
 				RegistryKey baseKey = local.OpenSubKey(@"Software", true);
 				// CreateSubKey opens the key if it already exists, so repeated runs overwrite the
 				// three values instead of failing.
@@ -331,10 +331,16 @@ namespace OBVOVIK
 				appKey.SetValue("context2", context2.Text);
 				appKey.SetValue("context3", context3.Text);
 				appKey.Close();
+				companyKey.Close();
+				baseKey.Close();
 			}
 			catch (System.UnauthorizedAccessException)
 			{
 				// Do nothing. Caller may not have rights.
+			}
+			catch (System.Security.SecurityException)
+			{
+				// Likewise.
 			}
 		}
 		/// <summary>
