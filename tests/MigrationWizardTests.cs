@@ -97,6 +97,9 @@ namespace Migration.Tests
 			Field<TextBox>(groups, "dirPassword").Text = StandIns.AdminPassword;
 			Field<TextBox>(groups, "textBoxDn3").Text = "CN=Domain Admins,CN=Users,DC=example,DC=com";
 			Field<CheckBox>(groups, "mediaBox3").Checked = true;
+			// A box the designer checks, cleared, and the sixth group's privileges are kept too.
+			Field<CheckBox>(groups, "adminBox1").Checked = false;
+			Field<CheckBox>(groups, "powerBox6").Checked = true;
 			next.PerformClick();
 			back.PerformClick();
 			back.PerformClick();
@@ -135,20 +138,47 @@ namespace Migration.Tests
 				groups[i].dn = "";
 				groups[i].priv = "";
 			}
-			groups[0].dn = "CN=Domain Admins,CN=Users,DC=example,DC=com";
+			groups[0].dn = "CN=R&D Admins,CN=Users,DC=example,DC=com";
 			groups[0].priv = "1,2,3,4,5";
+			// Read back, the settings make a reply longer than one 2048-byte read.
+			groups[5].dn = "CN=" + new string('x', 1900) + ",DC=example,DC=com";
 
-			Exception refused = Assert.Throws<Exception>(() => Configurer(StandIns.Processor(3), true, groups).WriteDirectorySettings());
-			Assert.Equal("Schema-free not supported.", refused.Message);
+			// The RIBCL version reads the same where a comma is the decimal separator.
+			System.Globalization.CultureInfo culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+			System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+			try
+			{
+				Exception refused = Assert.Throws<Exception>(() => Configurer(StandIns.Processor(3), true, groups).WriteDirectorySettings());
+				Assert.Equal("Schema-free not supported.", refused.Message);
+			}
+			finally
+			{
+				System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+			}
 
 			using (RemoteXML remote = Configurer(StandIns.Processor(4), true, groups))
 				remote.WriteDirectorySettings();
 			lock (standIns.ProcessorLog)
 			{
-				Assert.Contains("127.0.1.4 < <DIR_GRPACCT1_NAME value= \"CN=Domain Admins,CN=Users,DC=example,DC=com\"/>", standIns.ProcessorLog.ToString());
+				Assert.Contains("127.0.1.4 < <DIR_GRPACCT1_NAME value= \"CN=R&amp;D Admins,CN=Users,DC=example,DC=com\"/>", standIns.ProcessorLog.ToString());
 				Assert.Contains("127.0.1.4 < <DIR_ENABLE_GRP_ACCT value= \"Yes\"/>", standIns.ProcessorLog.ToString());
 			}
 			Assert.Equal("Default Schema", new OBVOVIK.Version(StandIns.Processor(4), "Administrator", "secret").LDAPSetup);
+		}
+
+		[Fact]
+		public void FindQueuesAddressesRangesWholeSubnetsAndNames()
+		{
+			Button next = new Button();
+			Scan scan = new Scan(ref next);
+			Field<TextBox>(scan, "addressBox").Text = "127.0.1.1-3; 10.1.2.*; mp-one.corp.example.com";
+			typeof(Scan).GetMethod("BuildQueue", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(scan, null);
+
+			string[] queued = Field<System.Collections.Queue>(scan, "addressQueue").Cast<string>().ToArray();
+			Assert.Equal(new[] { "127.0.1.1", "127.0.1.2", "127.0.1.3" }, queued.Take(3).ToArray());
+			Assert.Equal(254, queued.Count(a => a.StartsWith("10.1.2.")));
+			Assert.Contains("10.1.2.254", queued);
+			Assert.Equal("mp-one.corp.example.com", queued.Last());
 		}
 
 		[Fact]

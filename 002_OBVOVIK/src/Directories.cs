@@ -171,6 +171,7 @@ namespace OBVOVIK
 				eDirectory = true;
 				System.Diagnostics.Trace.WriteLine ("Directories: Detect eDirectory.");
 			}
+			root.Dispose();
 		}
 
 		/// <summary>
@@ -358,6 +359,7 @@ namespace OBVOVIK
 			{
 				sSID = ConvertByteToStringSid (objectId);
 			}
+			entry.Dispose();
 			
 			return sSID;
 		}
@@ -518,15 +520,17 @@ namespace OBVOVIK
 				System.Diagnostics.Trace.WriteLine("");
 				
 				// Sometimes eDirectory is too fast for it's own good..check out if the container exists
-				// if it does then we want ot proceed anyway.  
+				// if it does then we want ot proceed anyway, on the existing object.
 				if (xcc.ErrorCode != ERROR_OBJECT_ALREADY_EXISTS)
 					throw;
+				newObjectToImport.Dispose();
+				newObjectToImport = entries.Find(objectName, "hpqTarget");
 			} 
 			
 			// Because we're talking to eDirectory we need to give the imported object rights.
 			newObjectToImport.Properties["hpqRoleMembership"].Add(roleDN);
 			// The extra object class is added only after the object exists. A failure other than
-			// "already exists" aborts the remaining steps.
+			// "already exists" (the object or the value) aborts the remaining steps.
 			newObjectToImport.Properties["objectClass"].Add("hpqLOMv100");
 			
 			try 
@@ -545,7 +549,7 @@ namespace OBVOVIK
 				// We don't care if the attribute already exists.
 				// Sometimes eDirectory is too fast for it's own good..check out if the container exists
 				// if it does then we want ot proceed anyway.  
-				if (xc.ErrorCode != ERROR_OBJECT_ALREADY_EXISTS)
+				if (xc.ErrorCode != ERROR_ATTRIBUTE_OR_VALUE_EXISTS && xc.ErrorCode != ERROR_OBJECT_ALREADY_EXISTS)
 					throw;
 			} 
 
@@ -691,6 +695,7 @@ namespace OBVOVIK
 			{
 				associatedRole.Dispose();
 			}
+			ou.Dispose();
 
 		}
 	}

@@ -303,7 +303,9 @@ namespace OBVOVIK
 						, "ERROR", 
 						MessageBoxButtons.OK,
 						MessageBoxIcon.Error);
-					this.Close();
+					// The form has no window yet, so it is closed as soon as it is shown and
+					// ShowDialog returns Cancel.
+					this.Load += delegate { this.Close(); };
 				}
 			}
 

@@ -291,10 +291,12 @@ namespace OBVOVIK
 				Trace.WriteLine("");
 				Trace.Write(ex.StackTrace);
 				Trace.WriteLine("");
-                // The error is shown to the user and then rethrown, so a failure during
-                // construction aborts the dialog.
+                // The error is shown to the user and then rethrown during construction, so a
+                // failure there aborts the dialog. Later, from the dialog's own buttons and lists,
+                // the empty list stays open and Up leads back.
                 MessageBox.Show(this, "Unable to access " + dsEntry.Path + ". Please verify that your login credentials, the directory server address and the distinguished name next to the Browse button are all valid. If unsure of what the distinguished name should be, leave it blank.", "ERROR", MessageBoxButtons.OK, MessageBoxIcon.Error);
-				throw ex;
+				if (!initialized)
+					throw ex;
 			}
 		}
 

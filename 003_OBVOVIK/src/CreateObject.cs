@@ -488,50 +488,58 @@ namespace OBVOVIK{
         }
 
         /// <summary>
-        /// Runs on the worker thread started by createMPObjects_Click. The finally block always
+        /// Runs on the worker thread started by createMPObjects_Click, and changes the page's
+        /// controls through Invoke, on the page's own thread. The finally block always
         /// re-enables the wizard buttons, the create button and the cursor, whichever way the loop
         /// ends.
         /// </summary>
         private void UpdateDirThread(){
-            nextButton.Enabled = false;
-            prevButton.Enabled = false;
-            statusBar.Text = "";
-            this.Cursor = Cursors.WaitCursor;
+            Invoke(new MethodInvoker(delegate {
+                nextButton.Enabled = false;
+                prevButton.Enabled = false;
+                statusBar.Text = "";
+                this.Cursor = Cursors.WaitCursor;
 
-            // Saves the current settings before any directory work, so they are kept even if
-            // creation fails.
-            LatchSettings();
+                // Saves the current settings before any directory work, so they are kept even if
+                // creation fails.
+                LatchSettings();
 
-            // One step per list row. "Done" is shown only when every row has stepped.
-            progressBar.Maximum = riloeListObj.Items.Count;
-            progressBar.Step = 1;
+                // One step per list row, from an empty bar. "Done" is shown only when every row has
+                // stepped.
+                progressBar.Maximum = riloeListObj.Items.Count;
+                progressBar.Step = 1;
+                progressBar.Value = 0;
 
-            // preload the dn column
-            try{
-                for(int x=0;x<riloeListObj.Items.Count;x++){
-                    string username = "CN=" + riloeListObj.Items[x].Text + "," + containerDN.Text;
-                    riloeListObj.Items[x].SubItems[3].Text = username;
-                }
-            }catch{}
+                // preload the dn column
+                try{
+                    for(int x=0;x<riloeListObj.Items.Count;x++){
+                        string username = "CN=" + riloeListObj.Items[x].SubItems[1].Text + "," + containerDN.Text;
+                        riloeListObj.Items[x].SubItems[3].Text = username;
+                    }
+                }catch{}
+            }));
 
             try{
                 for(int x=0;x<riloeListObj.Items.Count;x++){
                     // Builds the DN from the name column and the container, e.g. name "mp01" with
                     // container "OU=MPs,DC=example,DC=com" gives
                     // "CN=mp01,OU=MPs,DC=example,DC=com".
-                    string username = "CN=" + riloeListObj.Items[x].SubItems[1].Text + "," + containerDN.Text;
-                    riloeListObj.Items[x].SubItems[3].Text = username;
-                    statusBar.Text = "Creating " + username;
+                    string username = (string)Invoke(new Func<string>(() => "CN=" + riloeListObj.Items[x].SubItems[1].Text + "," + containerDN.Text));
+                    Invoke(new MethodInvoker(delegate {
+                        riloeListObj.Items[x].SubItems[3].Text = username;
+                        statusBar.Text = "Creating " + username;
+                    }));
                     try{
                         // Splits the roles on ';', so "A;B" links the object to two roles. A
                         // trailing ';' yields an extra empty entry.
-                        Directories objDirectory = new Directories(this.dirAddress.Text,username,this.dirLoginName.Text,this.dirPassword.Text, this.roleDN.Text.Split(';'),ref statusBar);
-                        switch(objDirectory.CreateMPObject(this.ribPassword.Text)){
+                        string[] fields = (string[])Invoke(new Func<string[]>(() => new string[] { dirAddress.Text, dirLoginName.Text, dirPassword.Text, roleDN.Text, ribPassword.Text }));
+                        Directories objDirectory = new Directories(fields[0],username,fields[1],fields[2], fields[3].Split(';'),ref statusBar);
+                        switch(objDirectory.CreateMPObject(fields[4])){
                             // A bad role would fail for every row, so processing stops here. The
                             // finally block still runs, and the progress bar is left short of its
                             // maximum.
                             case Directories.DirResult.invalidRole:
-                                riloeListObj.Items[x].SubItems[3].Text = "Error: See status field.";
+                                Invoke(new MethodInvoker(delegate { riloeListObj.Items[x].SubItems[3].Text = "Error: See status field."; }));
                                 return;
                             case Directories.DirResult.success:
                                 break;
@@ -543,37 +551,41 @@ namespace OBVOVIK{
                         // row. Any other COM error is rethrown and ends the whole run in the outer
                         // handler.
                         if(exy.ErrorCode==-2147019886)
-                            statusBar.Text = exy.Message;
+                            Invoke(new MethodInvoker(delegate { statusBar.Text = exy.Message; }));
                         else
                             throw;
 
                     }catch(Exception exx){
                         // Any non-COM failure stops the loop after the current row. That row's
                         // progress step is not taken.
-                        statusBar.Text = exx.Message;
+                        Invoke(new MethodInvoker(delegate { statusBar.Text = exx.Message; }));
                         break;
                     }
-                    progressBar.PerformStep();
+                    Invoke(new MethodInvoker(delegate { progressBar.PerformStep(); }));
                 }
             }catch (System.Runtime.InteropServices.COMException exc)
             {
-                // This code gets a login-specific message. Other COM errors show their own text.
-                if(exc.ErrorCode==-2147023570)
-                    statusBar.Text = "Invalid login to the directory. Please verify login name, password and privilege level.";
-                else
-                    statusBar.Text = exc.Message;
+                Invoke(new MethodInvoker(delegate {
+                    // This code gets a login-specific message. Other COM errors show their own text.
+                    if(exc.ErrorCode==-2147023570)
+                        statusBar.Text = "Invalid login to the directory. Please verify login name, password and privilege level.";
+                    else
+                        statusBar.Text = exc.Message;
+                }));
             }
             finally{
-                // Reached only when every row stepped, so a partial run leaves the bar showing how
-                // far it got.
-                if(progressBar.Value==progressBar.Maximum){
-                    progressBar.Value = 0;
-                    statusBar.Text = "Done";
-                }
-                this.createMPObjects.Enabled = true;
-                this.prevButton.Enabled = true;
-                this.nextButton.Enabled = true;
-                this.Cursor = Cursors.Default;
+                Invoke(new MethodInvoker(delegate {
+                    // Reached only when every row stepped, so a partial run leaves the bar showing how
+                    // far it got.
+                    if(progressBar.Value==progressBar.Maximum){
+                        progressBar.Value = 0;
+                        statusBar.Text = "Done";
+                    }
+                    this.createMPObjects.Enabled = true;
+                    this.prevButton.Enabled = true;
+                    this.nextButton.Enabled = true;
+                    this.Cursor = Cursors.Default;
+                }));
             }
         }
 

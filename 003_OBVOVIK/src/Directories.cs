@@ -130,6 +130,8 @@ namespace OBVOVIK
 		{
 			if (statusBar == null) 
 				Console.WriteLine("  > "+status);
+			else if (statusBar.InvokeRequired)
+				statusBar.Invoke(new MethodInvoker(delegate { statusBar.Text = status; }));
 			else
 				statusBar.Text = status;
 		}
@@ -236,6 +238,7 @@ namespace OBVOVIK
 			if (sidBytes != null) {
 				strSid = ConvertByteToStringSid(sidBytes);
 			}
+			entry.Dispose();
 
 			return strSid;
 		}
@@ -257,6 +260,7 @@ namespace OBVOVIK
 				eDirectory = true;
 				Trace.WriteLine("Directories: Detect eDirectory.");
 			}
+			e.Dispose();
 		}
 
 		/// <summary>
@@ -324,9 +328,8 @@ namespace OBVOVIK
 			iloRole.AuthenticationType = authentication;
 
 			// Stale values containing "DEL:" or "CNF:" are dropped from the list before the new DN
-			// is appended. The count is read on each pass while values are removed, so the entry
-			// after a removed one is skipped.
-			for (int i = 0; i < iloRole.Properties["hpqTargetMembership"].Count; i++) 
+			// is appended. The list is walked from its end, so removing a value skips none.
+			for (int i = iloRole.Properties["hpqTargetMembership"].Count - 1; i >= 0; i--) 
 			{
 				string targ = (string)iloRole.Properties["hpqTargetMembership"][i];
 				int x = targ.IndexOf("DEL:");
@@ -412,11 +415,13 @@ namespace OBVOVIK
 						if (role.SchemaClassName == null)
 						{
 							ShowStatus("Role "+roleDN+" does not exist. Please use the Browse button to search for and verify roles.");
+							newChild.Dispose();
 							return -2;
 						}
 						else if (role.SchemaClassName != "hpqRole")
 						{
 							ShowStatus(roleDN+" is not a role, it is a(n) "+role.SchemaClassName+". Please use the Browse button to search for and verify roles.");
+							newChild.Dispose();
 							return -2;
 						}
 
@@ -666,14 +671,18 @@ namespace OBVOVIK
 			{
 				// The object is committed with only its name and sn first; roles, the extra class
 				// and the ACLs follow in separate commits. If the object already exists, -1 is
-				// returned but every later step still runs.
+				// returned but every later step still runs, on the existing object.
 				newChild.CommitChanges();
 			}
 			catch (COMException coreMsg) 
 			{
 				TraceError(coreMsg);
 				if (coreMsg.ErrorCode == -2147019886) 
+				{
 					retVal = -1;
+					newChild.Dispose();
+					newChild = children.Find(objectName, "hpqTarget");
+				}
 				else 
 					throw;
 			}
@@ -716,6 +725,7 @@ namespace OBVOVIK
 			{
 				AddSelfToRoleED(roleDN);
 			}
+			newRIBContainer.Dispose();
 
 			return retVal;
 		}

@@ -461,21 +461,21 @@ try {
 	string	pType			= "";
 	Version	Ver				= null;
 	ListViewItem itm		= (ListViewItem)obj;
-	// Row text is changed from pool threads, so every change is made under the lock on this
-	// control to keep updates from different rows from interleaving.
-	lock (this) {
+	// Row text is changed from pool threads, so every change is made through Invoke, on the
+	// page's own thread, which also keeps updates from different rows from interleaving.
+	Invoke(new MethodInvoker(delegate {
 		itm.SubItems[3].Text = "Skipped";
-	}
+	}));
 	if (itm.Checked) {
 		try {
 			try {
-				lock (this) {
+				Invoke(new MethodInvoker(delegate {
 					// The old version is wrapped in parentheses so a row whose readback never
 					// succeeds still shows the earlier value, visibly marked as stale.
 					itm.SubItems[2].Text = "(" + itm.SubItems[2].Text + ")";
 					itm.SubItems[3].Text = "Programming.";
 					pType = itm.SubItems[1].Text;
-				}
+				}));
 				// SubItems 4 and 5 are read along with the address, so every row must carry at
 				// least six subitems, even though only four columns are shown.
 				using (RemoteXML x1 = new RemoteXML(
@@ -505,9 +505,9 @@ try {
 							itm.SubItems[4].Text,
 							itm.SubItems[5].Text);
 						if (Ver.ManagementProcessor != "") {
-							lock (this) {
+							Invoke(new MethodInvoker(delegate {
 								itm.SubItems[2].Text = Ver.FirmwareVersion;
-							}
+							}));
 							break;
 						}
 					} catch {
@@ -517,20 +517,20 @@ try {
 					}
 					Thread.Sleep(15000);
 				}
-				lock (this) {
+				Invoke(new MethodInvoker(delegate {
 					itm.SubItems[3].Text = "Done.";
-				}
+				}));
 			} catch (Exception exc) {
-				lock (this) {
+				Invoke(new MethodInvoker(delegate {
 					itm.SubItems[3].Text = exc.Message;
 					Trace.Write(exc.Message);  Trace.WriteLine("");
 					Trace.Write(exc.StackTrace);  Trace.WriteLine("");
-				}
+				}));
 			}
 		} finally {
-			lock (this) {
+			Invoke(new MethodInvoker(delegate {
 				overallProgressBar.PerformStep();
-			}
+			}));
 		}
 	}
 } finally {
@@ -618,14 +618,17 @@ private void LoadImages() {
 }
 
 private void LoadThreadPool() {
-	StopNavigation();
+	// This runs on its own thread, so the page's controls are changed through Invoke.
+	Invoke(new MethodInvoker(StopNavigation));
 	try {
 		try {
-			LoadImages();
+			Invoke(new MethodInvoker(delegate {
+				LoadImages();
 
-			overallProgressBar.Maximum	= firmwareView.CheckedItems.Count;
-			overallProgressBar.Step		= 1;
-			overallProgressBar.Value		= 0;
+				overallProgressBar.Maximum	= firmwareView.CheckedItems.Count;
+				overallProgressBar.Step		= 1;
+				overallProgressBar.Value		= 0;
+			}));
 
 			// The semaphore is sized to every row, not just checked ones, because ProgramMP runs
 			// for every row and always calls V once in its outer finally; B is expected to return
@@ -642,7 +645,7 @@ private void LoadThreadPool() {
 			Trace.Write(exc.StackTrace);  Trace.WriteLine("");
 		}
 	} finally {
-		ResumeNavigation();
+		Invoke(new MethodInvoker(ResumeNavigation));
 	}
 }
 
@@ -650,6 +653,8 @@ private void firmwareButton_Click(object sender, System.EventArgs e) {
 	// The paths are saved before the upgrade starts, so they are kept even if loading an image
 	// then fails.
 	LatchSettings();
+	// The button is off at once, so a second click cannot start a second run.
+	firmwareButton.Enabled = false;
 	// The work runs on a separate thread so that waiting on the semaphore does not block the UI
 	// thread.
 	Thread t = new Thread(new ThreadStart(this.LoadThreadPool));

@@ -357,7 +357,9 @@ namespace OBVOVIK
 			string login = loginName.Text;
 			string passwd = password.Text;
 
-			lock(this)
+			// Pool threads run this, so the list is read and changed through Invoke, on the page's
+			// own thread, one worker at a time.
+			Invoke(new MethodInvoker(delegate
 			{
 				foreach(ListViewItem item in riloeList.Items)
 				{
@@ -373,14 +375,14 @@ namespace OBVOVIK
 							passwd = item.SubItems[6].Text;
 					}
 				}
-			}
+			}));
 
 			Version version = new Version(address, login, passwd, ref statusBar);
 
 			// An empty processor type means nothing answered, and no row is added or replaced.
 			if(version.ManagementProcessor != "")
 			{
-				lock(this)
+				Invoke(new MethodInvoker(delegate
 				{
 					ListViewItem text = new ListViewItem(address);
 					text.SubItems.Add(version.ManagementProcessor);
@@ -408,7 +410,7 @@ namespace OBVOVIK
 
 					riloeList.Items.Add(text);
 					riloeList.Sort();
-				}
+				}));
 			}
 		}
 
@@ -432,27 +434,29 @@ namespace OBVOVIK
 				Trace.WriteLine("");  
 				// Marks an existing row for this address as failed. Only rows that already exist
 				// are updated, and a new row is never added here.
-				foreach(ListViewItem item in riloeList.Items)
-				{
-					if(item.SubItems[0].Text == address)
+				Invoke(new MethodInvoker(delegate {
+					foreach(ListViewItem item in riloeList.Items)
 					{
-						item.SubItems[1].Text = "Connect Failed";
-						item.SubItems[2].Text = "";
-						item.SubItems[3].Text = "";
-						item.SubItems[4].Text = "";
-						item.SubItems[5].Text = "";
+						if(item.SubItems[0].Text == address)
+						{
+							item.SubItems[1].Text = "Connect Failed";
+							item.SubItems[2].Text = "";
+							item.SubItems[3].Text = "";
+							item.SubItems[4].Text = "";
+							item.SubItems[5].Text = "";
+						}
 					}
-				}
+				}));
 			}
 			finally
 			{
 				// V runs in finally so the count goes down even when probing throws. Otherwise
 				// ScanThread would wait in B forever.
 				semaphore.V();
-				lock(this)
+				Invoke(new MethodInvoker(delegate
 				{
 					statusBar.Text = semaphore.Count.ToString() + " remain(s) to be checked.";
-				}
+				}));
 			}
 		}
 
@@ -485,18 +489,20 @@ namespace OBVOVIK
 				semaphore.V();
 			}
 			semaphore.B();
-			statusBar.Text = "Done.";
-			startButton.Enabled = true;
+			Invoke(new MethodInvoker(delegate {
+				statusBar.Text = "Done.";
+				startButton.Enabled = true;
 
-			// The "nothing found" message and the reset to Find mode happen only when at least one
-			// address was queued. Verify over an empty table leaves the list as it is.
-			if (riloeList.Items.Count == 0 && originalAddressCount > 0)
-			{
-				MessageBox.Show(this, "No management processors were found. Please verify that your login credentials are for a valid account on the management processors that you expected to find.", "", MessageBoxButtons.OK, MessageBoxIcon.Information);
-				ChangeMode(MODE.start);
-			}
-			else
-				ChangeMode(MODE.update);
+				// The "nothing found" message and the reset to Find mode happen only when at least one
+				// address was queued. Verify over an empty table leaves the list as it is.
+				if (riloeList.Items.Count == 0 && originalAddressCount > 0)
+				{
+					MessageBox.Show(this, "No management processors were found. Please verify that your login credentials are for a valid account on the management processors that you expected to find.", "", MessageBoxButtons.OK, MessageBoxIcon.Information);
+					ChangeMode(MODE.start);
+				}
+				else
+					ChangeMode(MODE.update);
+			}));
 		}
 		private void EnqueueAddress(string address)
 		{
@@ -508,10 +514,10 @@ namespace OBVOVIK
 				isIpAddress = true;
 				foreach(string token in tokens)
 				{
-					// Convert.ToUInt32 throws on a non-numeric or negative part, such as
-					// "a.b.c.d". That reaches Enqueue's catch, so the entry is shown as "Invalid
-					// Address" and not tried as a DNS name.
-					if(Convert.ToUInt32(token, 10) > 255)
+					// A part that is not a number up to 255, such as in "mp-1.corp.example.com",
+					// makes the entry a DNS name, checked below.
+					uint part;
+					if(!UInt32.TryParse(token, out part) || part > 255)
 					{
 						isIpAddress = false;
 						break;

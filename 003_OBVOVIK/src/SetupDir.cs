@@ -350,13 +350,14 @@ namespace OBVOVIK
 		private void Configure()
 		{
 
-			// Runs on a worker thread. The outer finally re-enables Configure and Back on every
-			// exit, including the early return after a blank name.
+			// Runs on a worker thread, so the page's controls are changed through Invoke, on the
+			// page's own thread. The outer finally re-enables Configure and Back on every exit,
+			// including the early return after a blank name.
 			try
 			{
 				//Confirm distinguished names are not blank
 				bool dnscheck = true;
-				backButton.Enabled = false;
+				Invoke(new MethodInvoker(delegate { backButton.Enabled = false; }));
 
 				// Column 0 holds the address and column 3 the distinguished name. Every row must
 				// have both before any processor is touched, so one bad row stops the whole run.
@@ -369,15 +370,19 @@ namespace OBVOVIK
 				}
 				if( false == dnscheck )
 				{
-					MessageBox.Show( this, "Distinguished names cannot be blank. Please re-run the \"Configure Directory\" step.", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error );
+					Invoke(new MethodInvoker(delegate { MessageBox.Show( this, "Distinguished names cannot be blank. Please re-run the \"Configure Directory\" step.", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error ); }));
 					return;
 				}
 				
 				//Run configuration
-				progressBar.Step = 1;
-				// Maximum equals the row count and Step is 1, so the bar fills exactly once each
-				// row has been tried. For example, 4 rows give 4 steps of 25%.
-				progressBar.Maximum = this.setupRIBList.Items.Count;
+				Invoke(new MethodInvoker(delegate {
+					progressBar.Step = 1;
+					// Maximum equals the row count and Step is 1, so the bar fills exactly once each
+					// row has been tried. For example, 4 rows give 4 steps of 25%. Every run starts
+					// from an empty bar.
+					progressBar.Maximum = this.setupRIBList.Items.Count;
+					progressBar.Value = 0;
+				}));
 
 				foreach( ListViewItem rib in setupRIBList.Items )
 				{
@@ -393,16 +398,17 @@ namespace OBVOVIK
 						string snmpCommunity = rib.SubItems[6].Text;
 
 						Trace.WriteLine( address + ": Configuring with " + obj + "." );
-						statusBar.Text = "Configuring " + address + ".";
+						Invoke(new MethodInvoker(delegate { statusBar.Text = "Configuring " + address + "."; }));
 
 						// The three context boxes are read at this point, so they are the values
 						// saved by LatchSettings when the button was pressed.
+						string[] contexts = (string[])Invoke(new Func<string[]>(() => new string[] { context1.Text, context2.Text, context3.Text }));
 						RemoteXML rrs = new RemoteXML(address, initialUser, snmpCommunity, this.lclAcct, this.dirAcct, this.schemaless, this.dirAddress, this.dirPort, 
-																						obj, ribPassword, context1.Text, context2.Text, context3.Text, ref this.statusBar, ref this.progressBar, this.gs);
+																						obj, ribPassword, contexts[0], contexts[1], contexts[2], ref this.statusBar, ref this.progressBar, this.gs);
 						try
 						{
 							rrs.WriteDirectorySettings();
-							rib.SubItems[4].Text = "Configured.";
+							Invoke(new MethodInvoker(delegate { rib.SubItems[4].Text = "Configured."; }));
 						}
 						finally
 						{
@@ -413,23 +419,27 @@ namespace OBVOVIK
 					}
 					catch( Exception e )
 					{
-						statusBar.Text = rib.SubItems[0].Text + ": " + e.Message;
-						Trace.WriteLine( statusBar.Text );
-						rib.SubItems[4].Text = "ERROR: " + e.Message;
+						Invoke(new MethodInvoker(delegate {
+							statusBar.Text = rib.SubItems[0].Text + ": " + e.Message;
+							Trace.WriteLine( statusBar.Text );
+							rib.SubItems[4].Text = "ERROR: " + e.Message;
+						}));
 					}
 					finally
 					{
 						// Runs for both success and failure, so the bar always advances by one per
 						// row.
-						progressBar.PerformStep();
+						Invoke(new MethodInvoker(delegate { progressBar.PerformStep(); }));
 					}
 				}
 			}
 			finally
 			{
-				statusBar.Text = "Done";
-				this.configureButton.Enabled = true;
-				backButton.Enabled = true;
+				Invoke(new MethodInvoker(delegate {
+					statusBar.Text = "Done";
+					this.configureButton.Enabled = true;
+					backButton.Enabled = true;
+				}));
 			}
 		}
 		/// <summary>
@@ -508,6 +518,7 @@ namespace OBVOVIK
 				// Whatever Dn holds after the dialog closes replaces the box text, whichever way
 				// the dialog was closed.
 				context1.Text = bd.Dn;
+				bd.Dispose();
 			}
 			statusBar.Text = "";
 		}
@@ -519,6 +530,7 @@ namespace OBVOVIK
 			BrowseDir bd = new BrowseDir(dirAddress, dirLoginName, dirPassword, context2.Text, BrowseDir.TypeFilter.CONTAINER);
 			bd.ShowDialog();
 			context2.Text = bd.Dn;
+			bd.Dispose();
 			statusBar.Text = "";
 		}
 
@@ -529,6 +541,7 @@ namespace OBVOVIK
 			BrowseDir bd = new BrowseDir(dirAddress, dirLoginName, dirPassword, context3.Text, BrowseDir.TypeFilter.CONTAINER);
 			bd.ShowDialog();
 			context3.Text = bd.Dn;
+			bd.Dispose();
 			statusBar.Text = "";
 		}
 		#endregion

@@ -160,7 +160,8 @@ namespace OBVOVIK
 		#region Configure Management Processor
 		/// <summary>
 		/// Executes a set of remote procedures to configure the management processor.
-		/// Only able to call this asynchronously without blocking.
+		/// Only able to call this asynchronously without blocking; the page's controls are
+		/// changed through Invoke, on the page's own thread.
 		/// </summary>
 		private void Configure()
 		{
@@ -168,7 +169,7 @@ namespace OBVOVIK
 			{
 				//Confirm distinguished names are not blank
 				bool dnscheck = true;
-				backButton.Enabled = false;
+				Invoke(new MethodInvoker(delegate { backButton.Enabled = false; }));
 					
 				foreach( ListViewItem rib in setupRIBList.Items )
 				{
@@ -184,15 +185,18 @@ namespace OBVOVIK
 				// are allowed and the rows are configured anyway.
 				if( false == dnscheck && this.dirAcct && !this.schemaless )
 				{
-					MessageBox.Show( this, "Distinguished names cannot be blank. Please re-run the \"Configure Directory\" step.", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error );
+					Invoke(new MethodInvoker(delegate { MessageBox.Show( this, "Distinguished names cannot be blank. Please re-run the \"Configure Directory\" step.", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error ); }));
 					return;
 				}
 				
 				//Run configuration
-				progressBar.Step = 1;
-				// One step per row, so the bar is full after the last row whether it succeeded or
-				// failed.
-				progressBar.Maximum = this.setupRIBList.Items.Count;
+				Invoke(new MethodInvoker(delegate {
+					progressBar.Step = 1;
+					// One step per row, so the bar is full after the last row whether it succeeded or
+					// failed. It starts again from empty on every run.
+					progressBar.Maximum = this.setupRIBList.Items.Count;
+					progressBar.Value = 0;
+				}));
 
 				foreach( ListViewItem rib in setupRIBList.Items )
 				{
@@ -206,7 +210,7 @@ namespace OBVOVIK
 						string snmpCommunity = rib.SubItems[5].Text;
 
 						Trace.WriteLine(address + ": Configuring with "+ obj + ".");
-						statusBar.Text = "Configuring " + address + ".";
+						Invoke(new MethodInvoker(delegate { statusBar.Text = "Configuring " + address + "."; }));
 
 						RemoteXML rrs = new RemoteXML(address, initialUser, snmpCommunity, this.lclAcct, this.dirAcct, this.schemaless, this.dirAddress, this.dirPort, 
 								obj, ribPassword, "", "", "", ref this.statusBar, ref this.progressBar, this.gs);
@@ -216,7 +220,7 @@ namespace OBVOVIK
 							// This overwrites column 3, the same cell that was read as the
 							// distinguished name above, so a second run on the same rows passes
 							// the result text as the name.
-							rib.SubItems[3].Text = "Configured.";
+							Invoke(new MethodInvoker(delegate { rib.SubItems[3].Text = "Configured."; }));
 						}
 						finally
 						{
@@ -225,23 +229,27 @@ namespace OBVOVIK
 					}
 					catch( Exception e )
 					{
-						statusBar.Text = rib.SubItems[0].Text + ": " + e.Message;
-						Trace.WriteLine(statusBar.Text);
-						// Only "ERROR" is stored in the cell. The exception message goes to the
-						// status bar and the trace output.
-						rib.SubItems[3].Text = "ERROR";
+						Invoke(new MethodInvoker(delegate {
+							statusBar.Text = rib.SubItems[0].Text + ": " + e.Message;
+							Trace.WriteLine(statusBar.Text);
+							// The cell keeps the exception message too, since the status bar shows
+							// "Done" once the run ends.
+							rib.SubItems[3].Text = "ERROR: " + e.Message;
+						}));
 					}
 					finally
 					{
-						progressBar.PerformStep();
+						Invoke(new MethodInvoker(delegate { progressBar.PerformStep(); }));
 					}
 				}
 			}
 			finally
 			{
-				statusBar.Text = "Done";
-				this.configureButton.Enabled = true;
-				backButton.Enabled = true;
+				Invoke(new MethodInvoker(delegate {
+					statusBar.Text = "Done";
+					this.configureButton.Enabled = true;
+					backButton.Enabled = true;
+				}));
 			}
 		}
 		/// <summary>

@@ -22,7 +22,9 @@ namespace OBVOVIK
 
 		public Version(string address, string loginName, string password, ref Label statusBar)
 		{
-			statusBar.Text = "Checking " + address + ".";
+			// Scan reads processors on pool threads, so the label is written on its own thread.
+			Label status = statusBar;
+			status.Invoke(new MethodInvoker(delegate { status.Text = "Checking " + address + "."; }));
 			Read(address, loginName, password);
 		}
 
