@@ -524,8 +524,9 @@ namespace OBVOVIK{
                     // Builds the DN from the name column and the container, e.g. name "mp01" with
                     // container "OU=MPs,DC=example,DC=com" gives
                     // "CN=mp01,OU=MPs,DC=example,DC=com".
-                    string username = (string)Invoke(new Func<string>(() => "CN=" + riloeListObj.Items[x].SubItems[1].Text + "," + containerDN.Text));
+                    string username = null;
                     Invoke(new MethodInvoker(delegate {
+                        username = "CN=" + riloeListObj.Items[x].SubItems[1].Text + "," + containerDN.Text;
                         riloeListObj.Items[x].SubItems[3].Text = username;
                         statusBar.Text = "Creating " + username;
                     }));
