@@ -21,8 +21,6 @@ namespace SchemaExtender
 		
 		public DisplaySpecifiers(string directoryServer, AuthenticationTypes authentication, string userName, string password, ref TextBox resultsBox)
 		{
-			configDN = configDN;
-			schemaDN = schemaDN;
 			this.directoryServer = directoryServer;
 			this.userName = userName;
 			this.password = password;

@@ -48,7 +48,7 @@ namespace NetworkUtils
         ///
         ////////////////////////////////////////
 
-        public bool Feel(string host, int port)
+        public bool ProbePort(string host, int port)
         {
             bool rtn = false;
             // The lookup is outside the try, so a name that cannot be resolved throws instead of
@@ -111,8 +111,8 @@ namespace NetworkUtils
             IPEndPoint ipEndPoint = new IPEndPoint(Server.AddressList[0], 0);
             EndPoint endPoint = ipEndPoint;
             int dwStart = 0, dwStop = 0, dwTime = 0;
-            UInt32 dwReplies = 0;
-            bool blnSuccess = false;
+            UInt32 dwAttempts = 0;
+            bool blnRepeatForever = false;
 
             /////////////////////////////////////////
             /// 
@@ -134,9 +134,9 @@ namespace NetworkUtils
             IcmpPacket icmpPacket = new IcmpPacket();
             icmpPacket.Type = ICMP_ECHO;
             icmpPacket.SubCode = 0;
-            icmpPacket.CheckSum = System.UInt16.Parse("0");
-            icmpPacket.Identifier = System.UInt16.Parse("45");
-            icmpPacket.SequenceNumber = System.UInt16.Parse("0");
+            icmpPacket.CheckSum = 0;
+            icmpPacket.Identifier = 45;
+            icmpPacket.SequenceNumber = 0;
             icmpPacket.Data = new byte[iPingBytes];
             for (int i = 0; i < iPingBytes; i++)
             {
@@ -191,10 +191,10 @@ namespace NetworkUtils
 
             Console.WriteLine("\nPinging {0} [{1}] with {2} bytes of data:\n", strPingHost, ipEndPoint.Address.ToString(), iPingBytes);
 
-            // A count of 0 sets blnSuccess, which keeps the loop condition true, so pings repeat
-            // until the process stops.
+            // A count of 0 sets blnRepeatForever, which keeps the loop condition true, so pings
+            // repeat until the process stops.
             if (lngPingCount == 0)
-                blnSuccess = true;
+                blnRepeatForever = true;
 
             // ping statistics
             long dblPing = 0, dblRecv = 0, dblTotTime = 0;
@@ -249,7 +249,7 @@ namespace NetworkUtils
                     {
                         // ReceiveFrom throws when the receive timeout expires, and that is
                         // reported as a timeout.
-                        Received = icmpSocket.ReceiveFrom(recv_buffer, 65535, SocketFlags.None, ref endOrgin);
+                        Received = icmpSocket.ReceiveFrom(recv_buffer, recv_buffer.Length, SocketFlags.None, ref endOrgin);
                     }
                     catch
                     {
@@ -308,12 +308,12 @@ namespace NetworkUtils
                     rtn = true;
                 }
 
-                // Counts attempts, not replies. This value drives the loop.
-                dwReplies++;
+                // This value drives the loop.
+                dwAttempts++;
 
                 // Waits 1 s only after a reply and only if another attempt follows. After a
                 // timeout the next request goes out at once.
-                if (blnRecvSuccess == true && (blnSuccess || dwReplies < lngPingCount))
+                if (blnRecvSuccess == true && (blnRepeatForever || dwAttempts < lngPingCount))
                 {
                     Thread.Sleep(TimeSpan.FromMilliseconds(1000));
                 }
@@ -322,12 +322,11 @@ namespace NetworkUtils
                     icmpSocket.Shutdown(SocketShutdown.Both);
                     icmpSocket.Close();
                 }
-                catch (ThreadInterruptedException TIE)
+                catch (ThreadInterruptedException)
                 {
-                    TIE = TIE;
                 }
             }
-            while (blnSuccess || dwReplies < lngPingCount);
+            while (blnRepeatForever || dwAttempts < lngPingCount);
 
             Console.WriteLine("\nPing statistics for {0}", ipEndPoint.Address.ToString());
             if (dblPing == 0)
@@ -399,7 +398,7 @@ namespace NetworkUtils
 
             if (Index != PacketSize)
             {
-                cbReturn = -1;
+                cbReturn = SOCKET_ERROR;
                 return cbReturn;
             }
 

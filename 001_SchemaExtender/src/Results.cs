@@ -24,7 +24,7 @@ namespace SchemaExtender
 		string userName;
 		string password;
 		string schemaDN;
-		AuthenticationTypes authentication = (AuthenticationTypes)0;
+		AuthenticationTypes authentication = AuthenticationTypes.None;
 
 		syntaxMapElement[] syntaxMap;
 		Thread updateThread;
@@ -49,7 +49,6 @@ namespace SchemaExtender
 			// This call is required by the Windows.Forms Designer.
 			InitializeComponent();
 
-			// Six entries, and the lookup in ParseAttributeTypes relies on this count.
 			syntaxMap = new syntaxMapElement[6];
 
 			syntaxMap[0].ldapOID = "1.3.6.1.4.1.1466.115.121.1.7";	// Boolean
@@ -152,7 +151,7 @@ namespace SchemaExtender
 	
 			// Convert.ToInt32 throws FormatException for a non-numeric port, which also stops the
 			// update.
-			active = ping.Feel(networkAddress, Convert.ToInt32(portNumber));
+			active = ping.ProbePort(networkAddress, Convert.ToInt32(portNumber));
 			if (!active)
 			{
 				resultsBox.Text += "<ERROR: Port not responding.>"+Environment.NewLine;
@@ -330,18 +329,18 @@ namespace SchemaExtender
 			string attribDesc = "";
 			string attribOID = "";
 			string attribOMSyntax = "";
-			string attribMUV = "";
+			string attribSingleValue = "";
 			// depth is the depth of the enclosing section element, and topDepth moves to each
 			// ATTRIBUTE. An end tag at topDepth means one definition is complete; an end tag at
 			// depth means the section is closed.
 			int depth = reader.Depth;
 			int topDepth = reader.Depth;
-			bool doneParsing = true;
+			bool keepParsing = true;
 
 			resultsBox.Text += "Attributes:" + Environment.NewLine;
 			resultsBox.Text += "----------" + Environment.NewLine;
 
-			while ((reader.Read()) && (doneParsing != false))
+			while ((reader.Read()) && keepParsing)
 			{
 				switch (reader.NodeType)
 				{
@@ -352,7 +351,7 @@ namespace SchemaExtender
 							topDepth = reader.Depth;
 							attribOID = reader.GetAttribute("OID");
 							attribOMSyntax = reader.GetAttribute("SYNTAX");
-							attribMUV = reader.GetAttribute("SINGLE_VALUE");
+							attribSingleValue = reader.GetAttribute("SINGLE_VALUE");
 							// SYNTAX may carry a length bound in braces. Everything from the first
 							// '{' is removed, so "1.3.6.1.4.1.1466.115.121.1.15{64}" becomes
 							// "1.3.6.1.4.1.1466.115.121.1.15", whatever the bound's length, and a
@@ -382,7 +381,7 @@ namespace SchemaExtender
 							resultsBox.Text += attribName + Environment.NewLine;
 							resultsBox.Text += "   OID:          " + attribOID + Environment.NewLine;
 							resultsBox.Text += "   Syntax:       " + attribOMSyntax + Environment.NewLine;
-							resultsBox.Text += "   Single Value: " + attribMUV + Environment.NewLine;
+							resultsBox.Text += "   Single Value: " + attribSingleValue + Environment.NewLine;
 							resultsBox.Text += "   Description:  " + attribDesc + Environment.NewLine;
 							
 							try
@@ -397,14 +396,13 @@ namespace SchemaExtender
 								newAttribute.Properties["showInAdvancedViewOnly"].Add(false);
 
 								// Only the exact string TRUE makes the attribute single-valued.
-								if ("TRUE".Equals(attribMUV))
+								if ("TRUE".Equals(attribSingleValue))
 									newAttribute.Properties["isSingleValued"].Add(true);
 								else
 									newAttribute.Properties["isSingleValued"].Add(false);
-								// The bound 6 must match the size of syntaxMap. When no entry
-								// matches, the attribute is committed without attributeSyntax and
-								// oMSyntax.
-								for (int i = 0; i < 6; i++)
+								// When no entry matches, the attribute is committed without
+								// attributeSyntax and oMSyntax.
+								for (int i = 0; i < syntaxMap.Length; i++)
 								{
 									if (syntaxMap[i].ldapOID.Equals(attribOMSyntax))
 									{
@@ -440,7 +438,7 @@ namespace SchemaExtender
 
 		void ParseObjectClasses(XmlTextReader reader, DirectoryEntries dc)
 		{
-			bool doneParsing = true;
+			bool keepParsing = true;
 			string attribName = "";
 			string attribDesc = "";
 			string attribOID = "";
@@ -456,7 +454,7 @@ namespace SchemaExtender
 			resultsBox.Text += "Classes:" + Environment.NewLine;
 			resultsBox.Text += "-------" + Environment.NewLine;
 
-			while ((reader.Read()) && (doneParsing != false))
+			while ((reader.Read()) && keepParsing)
 			{
 				switch (reader.NodeType)
 				{
@@ -576,15 +574,15 @@ namespace SchemaExtender
 								}
 								while (mayQueue.Count > 0)
 								{
-									string mustString = (string)mayQueue.Dequeue();
-									newClass.Properties["mayContain"].Add(mustString);
-									resultsBox.Text += "   Attrib (may): " + mustString + Environment.NewLine;
+									string mayString = (string)mayQueue.Dequeue();
+									newClass.Properties["mayContain"].Add(mayString);
+									resultsBox.Text += "   Attrib (may): " + mayString + Environment.NewLine;
 								}
 								while (mustQueue.Count > 0)
 								{
-									string mayString = (string)mustQueue.Dequeue();
-									newClass.Properties["mustContain"].Add(mayString);
-									resultsBox.Text += "   Attrib (must):" + mayString + Environment.NewLine;
+									string mustString = (string)mustQueue.Dequeue();
+									newClass.Properties["mustContain"].Add(mustString);
+									resultsBox.Text += "   Attrib (must):" + mustString + Environment.NewLine;
 								}
 								// TYPE maps to objectClassCategory as STRUCTURAL 1, ABSTRACT 2 and
 								// AUXILIARY 3. Any other value throws a SystemException, which the
@@ -598,8 +596,7 @@ namespace SchemaExtender
 									newClass.Properties["objectClassCategory"].Add(3);
 								else
 								{
-									SystemException E = new SystemException("Invalid type in \"" + attribName + "\" xml file.");
-									throw E;
+									throw new SystemException("Invalid type in \"" + attribName + "\" xml file.");
 								}
 								newClass.CommitChanges();
 								resultsBox.Text += "<SUCCESS>" + Environment.NewLine + Environment.NewLine;
@@ -611,7 +608,7 @@ namespace SchemaExtender
 								// its next read. This one code lets the remaining classes still be
 								// sent.
 								if (E.ErrorCode != unchecked((int)0x80071392))
-									doneParsing = false;
+									keepParsing = false;
 							}
 						}
 						if (depth == reader.Depth)
@@ -644,8 +641,7 @@ namespace SchemaExtender
 						// rejects the file.
 						if (!good)
 						{
-							Exception E = new Exception("Invalid XML file");
-							throw E;
+							throw new Exception("Invalid XML file");
 						}
 						// directoryServer already carries ":port" here, so the path is the server,
 						// the port and then the schema naming context (or that context alone
@@ -662,8 +658,7 @@ namespace SchemaExtender
 					{
 						if (!good)
 						{
-							Exception E = new Exception("Invalid XML file");
-							throw E;
+							throw new Exception("Invalid XML file");
 						}
 						DirectoryEntry schemaRoot = new DirectoryEntry(DisplaySpecifiers.LdapPath(directoryServer, schemaDN));
 						schemaRoot.Password = this.password;
