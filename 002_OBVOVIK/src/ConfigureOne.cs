@@ -97,10 +97,8 @@ namespace OBVOVIK
 				// configuration loading have run.
 				mpVersion.LoadConfiguration(ref mpXML);
 
-				bool directoryCheck = (mpVersion.SupportsDirs);
-
 				// forceUpgrade re-flashes even boards that already report directory support.
-				if ((directoryCheck == false) || (forceUpgrade))
+				if ((mpVersion.SupportsDirs == false) || (forceUpgrade))
 				{
 					System.Diagnostics.Trace.WriteLine("ConfigureOne: " + ipAddress + " does not support directories.");
 					// A processor type not listed here gets no upgrade, but the reboot wait below

@@ -229,7 +229,7 @@ namespace OBVOVIK
 			DirectoryEntry role = new DirectoryEntry("LDAP://" + directoryServer + "/" + roleDN);
 
 			role.Password = password;
-			role.Username = @loginName;
+			role.Username = loginName;
 
 			// Add the computer to the role membership.
 			System.Diagnostics.Trace.WriteLine("Directories: Adding hpqTargetMembership.");
@@ -257,8 +257,8 @@ namespace OBVOVIK
 				{
 					// This is OK, we don't care.
 					if (this.verbose)
-						ShowStatus("<INFO 0x" + adds.ErrorCode.ToString("x") + ">: " + objectDN.ToString() + 
-							" is already a member of " + roleDN.ToString() + ".");
+						ShowStatus("<INFO 0x" + adds.ErrorCode.ToString("x") + ">: " + objectDN + 
+							" is already a member of " + roleDN + ".");
 				}
 				else
 				{
@@ -297,12 +297,12 @@ namespace OBVOVIK
 				if (sidBytes[2] != 0 || sidBytes[3] != 0) 
 				{
 					string strAuthority = String.Format("0x{0:x2}{1:x2}{2:x2}{3:x2}{4:x2}{5:x2}",
-						(Int16) sidBytes[2],
-						(Int16) sidBytes[3],
-						(Int16) sidBytes[4],
-						(Int16) sidBytes[5],
-						(Int16) sidBytes[6],
-						(Int16) sidBytes[7]);
+						sidBytes[2],
+						sidBytes[3],
+						sidBytes[4],
+						sidBytes[5],
+						sidBytes[6],
+						sidBytes[7]);
 					strSid.Append ("-");
 					strSid.Append (strAuthority);
 				} 
@@ -352,7 +352,7 @@ namespace OBVOVIK
 
 			DirectoryEntry entry = new DirectoryEntry ("LDAP://" + directoryServer + "/" + dn);
 			entry.Password = password;
-			entry.Username = @loginName;
+			entry.Username = loginName;
 			entry.AuthenticationType = authentication;
 			byte[] objectId = (byte[]) entry.Properties["objectSid"].Value;
 			if (objectId != null) 
@@ -373,7 +373,7 @@ namespace OBVOVIK
 			// second commit depends on the first having succeeded.
 			DirectoryEntry ou = new DirectoryEntry("LDAP://" + directoryServer + "/" + container);
 			ou.Password = password;
-			ou.Username = @loginName;
+			ou.Username = loginName;
 			ou.AuthenticationType = authentication;
 			DirectoryEntries entries = ou.Children;
 			DirectoryEntry newObject;
@@ -497,7 +497,7 @@ namespace OBVOVIK
 			// rerunning against an existing object continues through to the role update.
 			DirectoryEntry ou = new DirectoryEntry("LDAP://" + directoryServer + "/" + container);
 			ou.Password = password;
-			ou.Username = @loginName;
+			ou.Username = loginName;
 			ou.AuthenticationType = authentication;
 			DirectoryEntries entries = ou.Children;
 			DirectoryEntry newObjectToImport;
@@ -639,7 +639,7 @@ namespace OBVOVIK
 
 			associatedRole = new DirectoryEntry("LDAP://" + directoryServer + "/" + roleDN);
 			associatedRole.Password = password;
-			associatedRole.Username = @loginName;
+			associatedRole.Username = loginName;
 			associatedRole.AuthenticationType = authentication;
 
 			//INTERESTING: If the role object being worked on does not inherit the proper

@@ -23,7 +23,6 @@ namespace OBVOVIK
 		string context1;
 		string context2;
 		string context3;
-		string logPath = null;
 		StreamWriter logFile;
 		string bar = "|";
 		bool silent;
@@ -33,7 +32,6 @@ namespace OBVOVIK
 		public RemoteXML(string ipAddress, LocalXML xmlParser, ref StreamWriter logFile, bool verbose, bool silent)
 		{
 			this.ipAddress = ipAddress;
-			this.logPath = logPath;
 			this.verbose = verbose;
 			this.loginName = xmlParser.UserName;
 			this.password = xmlParser.Password;
@@ -183,7 +181,7 @@ namespace OBVOVIK
 		{
 			string ret = "";
 			byte[] buf = new byte[2048];
-			System.Text.ASCIIEncoding condomEnc = new System.Text.ASCIIEncoding();
+			System.Text.ASCIIEncoding asciiEncoding = new System.Text.ASCIIEncoding();
 
 			#region Log send line
 			System.Diagnostics.Trace.WriteLine("");
@@ -193,7 +191,7 @@ namespace OBVOVIK
 			#endregion				
 
 			//Convert send line to a byte array
-			condomEnc.GetBytes(line, 0, line.Length, buf, 0);
+			asciiEncoding.GetBytes(line, 0, line.Length, buf, 0);
 			
 			
 			int bytesRcvd = 0;
@@ -222,7 +220,7 @@ namespace OBVOVIK
 					bytesRcvd += seg.Count;
 					
 					//Convert the buffer into a string
-					ret = condomEnc.GetString(buf, 0, bytesRcvd);
+					ret = asciiEncoding.GetString(buf, 0, bytesRcvd);
 				}
 				
 				//Keep on going until the we see the actual end of the message
