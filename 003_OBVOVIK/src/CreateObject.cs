@@ -28,7 +28,7 @@ namespace OBVOVIK{
         private System.Windows.Forms.GroupBox groupBox2;
         private System.Windows.Forms.TextBox roleDN;
         private System.Windows.Forms.Button browseDirObj;
-        private System.Windows.Forms.Button browserDirRole;
+        private System.Windows.Forms.Button browseDirRole;
         private System.Windows.Forms.TextBox containerDN;
         private System.Windows.Forms.Label label3;
         private System.Windows.Forms.Label label1;
@@ -106,7 +106,7 @@ namespace OBVOVIK{
             this.helpProvider1 = new System.Windows.Forms.HelpProvider();
             this.roleDN = new System.Windows.Forms.TextBox();
             this.browseDirObj = new System.Windows.Forms.Button();
-            this.browserDirRole = new System.Windows.Forms.Button();
+            this.browseDirRole = new System.Windows.Forms.Button();
             this.containerDN = new System.Windows.Forms.TextBox();
             this.ribPassword = new System.Windows.Forms.TextBox();
             this.groupBox2 = new System.Windows.Forms.GroupBox();
@@ -305,19 +305,19 @@ namespace OBVOVIK{
             this.browseDirObj.Text = "Browse";
             this.browseDirObj.Click += new System.EventHandler(this.browseDirObj_Click);
             // 
-            // browserDirRole
+            // browseDirRole
             // 
-            this.browserDirRole.Enabled = false;
-            this.helpProvider1.SetHelpString(this.browserDirRole, "Pressing this button will bring up a dialog box for navigating to a role object." +
+            this.browseDirRole.Enabled = false;
+            this.helpProvider1.SetHelpString(this.browseDirRole, "Pressing this button will bring up a dialog box for navigating to a role object." +
         " If access is not allowed, please verify that the login credentials on this page" +
         " are correct.");
-            this.browserDirRole.Location = new System.Drawing.Point(488, 48);
-            this.browserDirRole.Name = "browserDirRole";
-            this.helpProvider1.SetShowHelp(this.browserDirRole, true);
-            this.browserDirRole.Size = new System.Drawing.Size(64, 23);
-            this.browserDirRole.TabIndex = 65;
-            this.browserDirRole.Text = "Browse";
-            this.browserDirRole.Click += new System.EventHandler(this.browserDirRole_Click);
+            this.browseDirRole.Location = new System.Drawing.Point(488, 48);
+            this.browseDirRole.Name = "browseDirRole";
+            this.helpProvider1.SetShowHelp(this.browseDirRole, true);
+            this.browseDirRole.Size = new System.Drawing.Size(64, 23);
+            this.browseDirRole.TabIndex = 65;
+            this.browseDirRole.Text = "Browse";
+            this.browseDirRole.Click += new System.EventHandler(this.browseDirRole_Click);
             // 
             // containerDN
             // 
@@ -350,7 +350,7 @@ namespace OBVOVIK{
             this.groupBox2.Controls.Add(this.label17);
             this.groupBox2.Controls.Add(this.roleDN);
             this.groupBox2.Controls.Add(this.browseDirObj);
-            this.groupBox2.Controls.Add(this.browserDirRole);
+            this.groupBox2.Controls.Add(this.browseDirRole);
             this.groupBox2.Controls.Add(this.containerDN);
             this.groupBox2.Controls.Add(this.label3);
             this.groupBox2.Controls.Add(this.label1);
@@ -446,7 +446,7 @@ namespace OBVOVIK{
             ribPassword = this.ribPassword.Text;
             if(this.dirAddress.Text.Length>0){
                 this.browseDirObj.Enabled = true;
-                this.browserDirRole.Enabled = true;
+                this.browseDirRole.Enabled = true;
             }
         }
 
@@ -469,7 +469,7 @@ namespace OBVOVIK{
             }
         }
 
-        private void browserDirRole_Click(object sender, System.EventArgs e)
+        private void browseDirRole_Click(object sender, System.EventArgs e)
         {
             statusBar.Text = "Accessing directory. Please wait.";
             statusBar.Update();
@@ -513,8 +513,8 @@ namespace OBVOVIK{
                 // preload the dn column
                 try{
                     for(int x=0;x<riloeListObj.Items.Count;x++){
-                        string username = "CN=" + riloeListObj.Items[x].SubItems[1].Text + "," + containerDN.Text;
-                        riloeListObj.Items[x].SubItems[3].Text = username;
+                        string objectDN = "CN=" + riloeListObj.Items[x].SubItems[1].Text + "," + containerDN.Text;
+                        riloeListObj.Items[x].SubItems[3].Text = objectDN;
                     }
                 }catch{}
             }));
@@ -524,17 +524,17 @@ namespace OBVOVIK{
                     // Builds the DN from the name column and the container, e.g. name "mp01" with
                     // container "OU=MPs,DC=example,DC=com" gives
                     // "CN=mp01,OU=MPs,DC=example,DC=com".
-                    string username = null;
+                    string objectDN = null;
                     Invoke(new MethodInvoker(delegate {
-                        username = "CN=" + riloeListObj.Items[x].SubItems[1].Text + "," + containerDN.Text;
-                        riloeListObj.Items[x].SubItems[3].Text = username;
-                        statusBar.Text = "Creating " + username;
+                        objectDN = "CN=" + riloeListObj.Items[x].SubItems[1].Text + "," + containerDN.Text;
+                        riloeListObj.Items[x].SubItems[3].Text = objectDN;
+                        statusBar.Text = "Creating " + objectDN;
                     }));
                     try{
                         // Splits the roles on ';', so "A;B" links the object to two roles. A
                         // trailing ';' yields an extra empty entry.
                         string[] fields = (string[])Invoke(new Func<string[]>(() => new string[] { dirAddress.Text, dirLoginName.Text, dirPassword.Text, roleDN.Text, ribPassword.Text }));
-                        Directories objDirectory = new Directories(fields[0],username,fields[1],fields[2], fields[3].Split(';'),ref statusBar);
+                        Directories objDirectory = new Directories(fields[0],objectDN,fields[1],fields[2], fields[3].Split(';'),ref statusBar);
                         switch(objDirectory.CreateMPObject(fields[4])){
                             // A bad role would fail for every row, so processing stops here. The
                             // finally block still runs, and the progress bar is left short of its
@@ -600,8 +600,8 @@ namespace OBVOVIK{
                 message = "The Management Processor password field is blank. ";
                 message = message + "It is recommended that a strong password be used to prevent unauthorized access." + Environment.NewLine + Environment.NewLine;
                 message += "Are you sure you want to leave the password field blank?";
-                DialogResult x = MessageBox.Show(this,message,"Warning",MessageBoxButtons.YesNo,MessageBoxIcon.Warning,MessageBoxDefaultButton.Button2);
-                if(x==DialogResult.No)
+                DialogResult answer = MessageBox.Show(this,message,"Warning",MessageBoxButtons.YesNo,MessageBoxIcon.Warning,MessageBoxDefaultButton.Button2);
+                if(answer==DialogResult.No)
                     return;
             }
 
@@ -609,7 +609,7 @@ namespace OBVOVIK{
             {
                 string message;
                 message = "The Container DN field is blank. A valid DN is required in order to proceed.";
-                DialogResult x = MessageBox.Show(this,message,"Warning",MessageBoxButtons.OK,MessageBoxIcon.Error);
+                MessageBox.Show(this,message,"Warning",MessageBoxButtons.OK,MessageBoxIcon.Error);
                 return;
              }
 
@@ -617,7 +617,7 @@ namespace OBVOVIK{
             {
                 string message;
                 message = "The role DN field is blank. A valid DN is required in order to proceed.";
-                DialogResult x = MessageBox.Show(this,message,"Warning",MessageBoxButtons.OK,MessageBoxIcon.Error);
+                MessageBox.Show(this,message,"Warning",MessageBoxButtons.OK,MessageBoxIcon.Error);
                 return;
             }
 
@@ -629,8 +629,8 @@ namespace OBVOVIK{
                     string message;
                     message = "There must be a name associated with network address [" + item.SubItems[0].Text + "].";
                     message = message + " Please go back to the previous page and generate names. Press Cancel if you would like to continue anyway.";
-                    DialogResult x = MessageBox.Show(this,message,"Warning",MessageBoxButtons.OKCancel,MessageBoxIcon.Warning,MessageBoxDefaultButton.Button1);
-                    if(x==DialogResult.OK)
+                    DialogResult answer = MessageBox.Show(this,message,"Warning",MessageBoxButtons.OKCancel,MessageBoxIcon.Warning,MessageBoxDefaultButton.Button1);
+                    if(answer==DialogResult.OK)
                         return;
                 }
             }
@@ -653,12 +653,12 @@ namespace OBVOVIK{
             if(dirAddress.Text.Length>0)
             {
                 this.browseDirObj.Enabled = true;
-                this.browserDirRole.Enabled = true;
+                this.browseDirRole.Enabled = true;
             }
             else
             {
                 this.browseDirObj.Enabled = false;
-                this.browserDirRole.Enabled = false;
+                this.browseDirRole.Enabled = false;
             }
         }
 

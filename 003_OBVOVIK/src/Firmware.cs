@@ -478,7 +478,7 @@ try {
 				}));
 				// SubItems 4 and 5 are read along with the address, so every row must carry at
 				// least six subitems, even though only four columns are shown.
-				using (RemoteXML x1 = new RemoteXML(
+				using (RemoteXML remote = new RemoteXML(
 					itm.SubItems[0].Text,
 					itm.SubItems[4].Text,
 					itm.SubItems[5].Text)) {
@@ -486,13 +486,13 @@ try {
 					// upper-cased, so a row whose casing differs gets no image loaded and no
 					// upgrade call, yet is still reported as done.
 					if (pType == "iLO") {
-						x1.UpdateFirmware(ref iloImage, iloCount, 200);
+						remote.UpdateFirmware(ref iloImage, iloCount, 200);
 					} else if (pType == "iLO2") {
-						x1.UpdateFirmware(ref ilo2Image, ilo2Count, 350);
+						remote.UpdateFirmware(ref ilo2Image, ilo2Count, 350);
 					} else if (pType == "RILOE") {
-						x1.UpdateFirmware(ref riloeImage, riloeCount, 350);
+						remote.UpdateFirmware(ref riloeImage, riloeCount, 350);
 					} else if (pType == "RILOE II") {
-						x1.UpdateFirmware(ref riloe2Image, riloe2Count, 300);
+						remote.UpdateFirmware(ref riloe2Image, riloe2Count, 300);
 					}
 				}
 				// After flashing, the processor is polled up to 20 times, 15 seconds apart, so it

@@ -21,7 +21,7 @@ namespace OBVOVIK
 		private System.Windows.Forms.TextBox prefixBox;
 		private System.Windows.Forms.RadioButton createNamesButton;
 		private System.Windows.Forms.Button clearButton;
-		private System.Windows.Forms.TextBox sufixBox;
+		private System.Windows.Forms.TextBox suffixBox;
 		private System.Windows.Forms.GroupBox groupBox3;
 		private System.Windows.Forms.GroupBox groupBox4;
 		private System.Windows.Forms.GroupBox groupBox5;
@@ -56,7 +56,7 @@ namespace OBVOVIK
 				{
 					indexBox.Text = sk1.GetValue("index").ToString();
 					prefixBox.Text = sk1.GetValue("prefix").ToString();
-					sufixBox.Text = sk1.GetValue("suffix").ToString();
+					suffixBox.Text = sk1.GetValue("suffix").ToString();
 
 					string key = sk1.GetValue("nameScheme").ToString();
 					if (key == "NETWORK") useNetworkButton.Checked = true;
@@ -87,7 +87,7 @@ namespace OBVOVIK
 		/// </summary>
 		private void InitializeComponent()
 		{
-			this.sufixBox = new System.Windows.Forms.TextBox();
+			this.suffixBox = new System.Windows.Forms.TextBox();
 			this.genNamesButton = new System.Windows.Forms.Button();
 			this.indexBox = new System.Windows.Forms.TextBox();
 			this.useNetworkButton = new System.Windows.Forms.RadioButton();
@@ -119,15 +119,15 @@ namespace OBVOVIK
 			this.groupBox2.SuspendLayout();
 			this.SuspendLayout();
 			// 
-			// sufixBox
+			// suffixBox
 			// 
-			this.helpProvider1.SetHelpString(this.sufixBox, "When generating the names automatically, this is the suffix part. For example, if" +
+			this.helpProvider1.SetHelpString(this.suffixBox, "When generating the names automatically, this is the suffix part. For example, if" +
         " creating names like \"MP1_NORTH\", \"MP2_NORTH\", etc., this is the \"_NORTH\" part.");
-			this.sufixBox.Location = new System.Drawing.Point(56, 120);
-			this.sufixBox.Name = "sufixBox";
-			this.helpProvider1.SetShowHelp(this.sufixBox, true);
-			this.sufixBox.TabIndex = 39;
-			this.sufixBox.Text = "";
+			this.suffixBox.Location = new System.Drawing.Point(56, 120);
+			this.suffixBox.Name = "suffixBox";
+			this.helpProvider1.SetShowHelp(this.suffixBox, true);
+			this.suffixBox.TabIndex = 39;
+			this.suffixBox.Text = "";
 			// 
 			// genNamesButton
 			// 
@@ -240,7 +240,7 @@ namespace OBVOVIK
 			this.groupBox1.Controls.Add(this.groupBox4);
 			this.groupBox1.Controls.Add(this.createNamesButton);
 			this.groupBox1.Controls.Add(this.prefixBox);
-			this.groupBox1.Controls.Add(this.sufixBox);
+			this.groupBox1.Controls.Add(this.suffixBox);
 			this.groupBox1.Controls.Add(this.indexBox);
 			this.groupBox1.Controls.Add(this.label13);
 			this.groupBox1.Controls.Add(this.useNetworkButton);
@@ -419,7 +419,7 @@ namespace OBVOVIK
 		{
 			foreach(ListViewItem item in riloeListName.Items)
 				if (item.Checked)
-					item.Text = prefixBox.Text + item.SubItems[1].Text + sufixBox.Text;
+					item.Text = prefixBox.Text + item.SubItems[1].Text + suffixBox.Text;
 		}
 
 		private void CopyDNSNames()
@@ -428,9 +428,9 @@ namespace OBVOVIK
 				if (item.Checked)
 				{
 					if (item.SubItems[3].Text.Length == 0)
-						item.Text = prefixBox.Text + item.SubItems[1].Text + sufixBox.Text;
+						item.Text = prefixBox.Text + item.SubItems[1].Text + suffixBox.Text;
 					else
-						item.Text = prefixBox.Text + item.SubItems[3].Text + sufixBox.Text;
+						item.Text = prefixBox.Text + item.SubItems[3].Text + suffixBox.Text;
 				}
 		}
 
@@ -448,7 +448,7 @@ namespace OBVOVIK
 			foreach(ListViewItem item in riloeListName.Items)
 				if (item.Checked)
 				{
-					item.Text = prefixBox.Text + j.ToString() + sufixBox.Text;
+					item.Text = prefixBox.Text + j.ToString() + suffixBox.Text;
 					j++;
 				}
 		}
@@ -486,7 +486,7 @@ namespace OBVOVIK
 				Microsoft.Win32.RegistryKey sk3 = sk2.CreateSubKey("MPScanner");
 
 				sk3.SetValue("prefix", prefixBox.Text);
-				sk3.SetValue("suffix", sufixBox.Text);
+				sk3.SetValue("suffix", suffixBox.Text);
 				sk3.SetValue("index", indexBox.Text);
 
 				if (useNetworkButton.Checked) sk3.SetValue("nameScheme", "NETWORK");

@@ -384,31 +384,31 @@ namespace OBVOVIK
 			{
 				Invoke(new MethodInvoker(delegate
 				{
-					ListViewItem text = new ListViewItem(address);
-					text.SubItems.Add(version.ManagementProcessor);
-					text.SubItems.Add(version.FirmwareVersion);
-					text.SubItems.Add(version.DnsName);
-					text.SubItems.Add(version.LDAPSetup);
+					ListViewItem row = new ListViewItem(address);
+					row.SubItems.Add(version.ManagementProcessor);
+					row.SubItems.Add(version.FirmwareVersion);
+					row.SubItems.Add(version.DnsName);
+					row.SubItems.Add(version.LDAPSetup);
 					// Credentials are kept on the row only when the type is not "Unknown", so a
 					// later Verify does not reuse a login that gave "Unknown".
 					if(version.ManagementProcessor != "Unknown")
 					{
-						text.SubItems.Add(login);
-						text.SubItems.Add(passwd);
+						row.SubItems.Add(login);
+						row.SubItems.Add(passwd);
 					}
 					else
 					{
-						text.SubItems.Add("");
-						text.SubItems.Add("");
+						row.SubItems.Add("");
+						row.SubItems.Add("");
 					}
 
 					// Any earlier row for the same address is removed before the new one is added,
 					// so each address appears at most once in the list.
 					foreach(ListViewItem item in riloeList.Items)
-						if(item.SubItems[0].Text == text.SubItems[0].Text)
+						if(item.SubItems[0].Text == row.SubItems[0].Text)
 							item.Remove();
 
-					riloeList.Items.Add(text);
+					riloeList.Items.Add(row);
 					riloeList.Sort();
 				}));
 			}
@@ -569,9 +569,9 @@ namespace OBVOVIK
 				{
 					try
 					{
-						ListViewItem text = new ListViewItem(address);
-						text.SubItems.Add("Invalid Address");
-						riloeList.Items.Add(text);
+						ListViewItem row = new ListViewItem(address);
+						row.SubItems.Add("Invalid Address");
+						riloeList.Items.Add(row);
 						riloeList.Sort();
 					}
 					catch
@@ -622,8 +622,7 @@ namespace OBVOVIK
 		//Ex: 192.170.1.* = 2^8 ip addresses
 		private void HandleWildCards(string address)
 		{
-			//internal error flag
-			bool f = false;
+			bool invalid = false;
 			string text = "";
 
 			string[] tokens = address.Split('.');
@@ -650,10 +649,10 @@ namespace OBVOVIK
 				}
 				catch
 				{
-					f = true;
+					invalid = true;
 				}
 
-				if( (tmp1 > 255) || (tmp2 > 255) || (f == true) )
+				if( (tmp1 > 255) || (tmp2 > 255) || (invalid == true) )
 				{	
 					MessageBox.Show(this, address + " is not a valid network range and will be ignored.", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
 					return;
@@ -686,10 +685,10 @@ namespace OBVOVIK
 					}
 					catch
 					{
-						f = true;
+						invalid = true;
 					}
 
-					if(tmp3 > 255 || f == true)
+					if(tmp3 > 255 || invalid == true)
 					{
 						MessageBox.Show(this, address + " is not a valid network range and will be ignored.", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
 						return;

@@ -391,30 +391,30 @@ namespace OBVOVIK
 					try 
 					{
 						string address = rib.SubItems[0].Text;
-						string obj = rib.SubItems[3].Text;
+						string objectDN = rib.SubItems[3].Text;
 						// Columns 5 and 6 are read by index but are not among the five declared
 						// columns. The caller must fill these extra subitems before this runs.
 						string initialUser = rib.SubItems[5].Text;
-						string snmpCommunity = rib.SubItems[6].Text;
+						string initialPassword = rib.SubItems[6].Text;
 
-						Trace.WriteLine( address + ": Configuring with " + obj + "." );
+						Trace.WriteLine( address + ": Configuring with " + objectDN + "." );
 						Invoke(new MethodInvoker(delegate { statusBar.Text = "Configuring " + address + "."; }));
 
 						// The three context boxes are read at this point, so they are the values
 						// saved by LatchSettings when the button was pressed.
 						string[] contexts = (string[])Invoke(new Func<string[]>(() => new string[] { context1.Text, context2.Text, context3.Text }));
-						RemoteXML rrs = new RemoteXML(address, initialUser, snmpCommunity, this.lclAcct, this.dirAcct, this.schemaless, this.dirAddress, this.dirPort, 
-																						obj, ribPassword, contexts[0], contexts[1], contexts[2], ref this.statusBar, ref this.progressBar, this.gs);
+						RemoteXML remote = new RemoteXML(address, initialUser, initialPassword, this.lclAcct, this.dirAcct, this.schemaless, this.dirAddress, this.dirPort, 
+																						objectDN, ribPassword, contexts[0], contexts[1], contexts[2], ref this.statusBar, ref this.progressBar, this.gs);
 						try
 						{
-							rrs.WriteDirectorySettings();
+							remote.WriteDirectorySettings();
 							Invoke(new MethodInvoker(delegate { rib.SubItems[4].Text = "Configured."; }));
 						}
 						finally
 						{
 							// Dispose runs whether or not the write succeeds. An exception still
 							// reaches the catch below and is shown in the Results cell.
-							rrs.Dispose();
+							remote.Dispose();
 						}
 					}
 					catch( Exception e )
@@ -472,8 +472,8 @@ namespace OBVOVIK
 		/// <param name="dirLoginName">The login name to access the directory with.</param>
 		/// <param name="dirPassword">The login password to access the directory with.</param>
 		/// <param name="ribPassword">The password to set management processors to.</param>
-		/// <param name="lclAcct">True if the management processor is allowed to username local accounts.</param>
-		/// <param name="dirAcct">True if the management processor is allowed to username directory accounts.</param>
+		/// <param name="lclAcct">True if the management processor is allowed to use local accounts.</param>
+		/// <param name="dirAcct">True if the management processor is allowed to use directory accounts.</param>
 		/// <param name="schemaLess">True for no schema.</param>
 		public void Settings( string dirAddress, string dirPort, string dirLoginName, string dirPassword,  string ribPassword, 
 			bool lclAcct, bool dirAcct, bool schemaLess, GroupSetting[] gs )

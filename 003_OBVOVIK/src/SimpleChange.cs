@@ -203,20 +203,20 @@ namespace OBVOVIK
 					try 
 					{
 						string address = rib.SubItems[0].Text;
-						string obj = rib.SubItems[3].Text;
+						string objectDN = rib.SubItems[3].Text;
 						// Columns 4 and 5 are read by index but are beyond the four declared
 						// columns. The caller must supply them.
 						string initialUser = rib.SubItems[4].Text;
-						string snmpCommunity = rib.SubItems[5].Text;
+						string initialPassword = rib.SubItems[5].Text;
 
-						Trace.WriteLine(address + ": Configuring with "+ obj + ".");
+						Trace.WriteLine(address + ": Configuring with "+ objectDN + ".");
 						Invoke(new MethodInvoker(delegate { statusBar.Text = "Configuring " + address + "."; }));
 
-						RemoteXML rrs = new RemoteXML(address, initialUser, snmpCommunity, this.lclAcct, this.dirAcct, this.schemaless, this.dirAddress, this.dirPort, 
-								obj, ribPassword, "", "", "", ref this.statusBar, ref this.progressBar, this.gs);
+						RemoteXML remote = new RemoteXML(address, initialUser, initialPassword, this.lclAcct, this.dirAcct, this.schemaless, this.dirAddress, this.dirPort, 
+								objectDN, ribPassword, "", "", "", ref this.statusBar, ref this.progressBar, this.gs);
 						try
 						{
-							rrs.WriteDirectorySettings();
+							remote.WriteDirectorySettings();
 							// This overwrites column 3, the same cell that was read as the
 							// distinguished name above, so a second run on the same rows passes
 							// the result text as the name.
@@ -224,7 +224,7 @@ namespace OBVOVIK
 						}
 						finally
 						{
-							rrs.Dispose();
+							remote.Dispose();
 						}
 					}
 					catch( Exception e )
@@ -277,8 +277,8 @@ namespace OBVOVIK
 		/// <param name="dirLoginName">The login name to access the directory with.</param>
 		/// <param name="dirPassword">The login password to access the directory with.</param>
 		/// <param name="ribPassword">The password to set management processors to.</param>
-		/// <param name="lclAcct">True if the management processor is allowed to username local accounts.</param>
-		/// <param name="dirAcct">True if the management processor is allowed to username directory accounts.</param>
+		/// <param name="lclAcct">True if the management processor is allowed to use local accounts.</param>
+		/// <param name="dirAcct">True if the management processor is allowed to use directory accounts.</param>
 		/// <param name="schemaLess">True for no schema.</param>
 		public void Settings( string dirAddress, string dirPort, string dirLoginName, string dirPassword,  string ribPassword, 
 			bool lclAcct, bool dirAcct, bool schemaLess, GroupSetting[] gs )

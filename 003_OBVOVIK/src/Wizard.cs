@@ -399,10 +399,10 @@ namespace OBVOVIK
 				nextButton.Enabled = false;
 				cancelButton.Text = "Done";
 				CopyFromCreateObjectToSetupDir();
-				string DomainName, UserName, Password;
-				createObject.GetParms(out DomainName, out UserName, out Password);
+				string dirLoginName, dirPassword, ribPassword;
+				createObject.GetParms(out dirLoginName, out dirPassword, out ribPassword);
 				createObject.Hide();
-				setupDir.Settings(createObject.DirAddress, createObject.DirPort, DomainName, UserName, Password, selectSchema.localAccountsEnabled, selectSchema.directoriesEnabled, false, null);
+				setupDir.Settings(createObject.DirAddress, createObject.DirPort, dirLoginName, dirPassword, ribPassword, selectSchema.localAccountsEnabled, selectSchema.directoriesEnabled, false, null);
 				setupDir.Show();
 				titleLabel.Text = setupDir.title;
 				descriptionLabel.Text = setupDir.description;
