@@ -109,10 +109,10 @@ namespace OBVOVIK
 			this.statusBar = statusBar;
 			// The container is everything after the first comma and the object name is what
 			// precedes it; e.g. "CN=rib1,OU=Servers,DC=corp" gives container "OU=Servers,DC=corp"
-			// and name "CN=rib1". A DN without a comma yields IndexOf -1, so x becomes 0 and the
-			// container is the whole DN.
-			int x = objectDN.IndexOf(@",", 0); x++;
-			this.container = objectDN.Substring(x); 
+			// and name "CN=rib1". A DN without a comma yields IndexOf -1, so firstCommaLocation
+			// becomes 0 and the container is the whole DN.
+			int firstCommaLocation = objectDN.IndexOf(@",", 0); firstCommaLocation++;
+			this.container = objectDN.Substring(firstCommaLocation); 
 			this.objectName = objectDN.Replace((@","+this.container), "");
 			this.verbose = true;
 
@@ -167,12 +167,12 @@ namespace OBVOVIK
 				{
 					string strTemp = 
 					String.Format("0x{0:x2}{1:x2}{2:x2}{3:x2}{4:x2}{5:x2}", 
-						(Int16)sidBytes[2],
-						(Int16)sidBytes[3],
-						(Int16)sidBytes[4],
-						(Int16)sidBytes[5],
-						(Int16)sidBytes[6],
-						(Int16)sidBytes[7]);
+						sidBytes[2],
+						sidBytes[3],
+						sidBytes[4],
+						sidBytes[5],
+						sidBytes[6],
+						sidBytes[7]);
 					strSid.Append("-");
 					strSid.Append(strTemp);
 				} 
@@ -247,11 +247,11 @@ namespace OBVOVIK
 		{
 			// Detection rests only on whether RootDSE exposes defaultNamingContext; any failure to
 			// read it, including a bind or network error, is taken to mean eDirectory.
-			DirectoryEntry e=new DirectoryEntry(ProviderString()+@"RootDSE");
+			DirectoryEntry rootDSE=new DirectoryEntry(ProviderString()+@"RootDSE");
 
 			try 
 			{
-				string defaultNamingContext = (string)e.Properties["defaultNamingContext"][0];
+				string defaultNamingContext = (string)rootDSE.Properties["defaultNamingContext"][0];
 				eDirectory = false;
 				Trace.WriteLine("Directories: Detect Active Directory.");
 			}
@@ -260,7 +260,7 @@ namespace OBVOVIK
 				eDirectory = true;
 				Trace.WriteLine("Directories: Detect eDirectory.");
 			}
-			e.Dispose();
+			rootDSE.Dispose();
 		}
 
 		/// <summary>
@@ -332,9 +332,9 @@ namespace OBVOVIK
 			for (int i = iloRole.Properties["hpqTargetMembership"].Count - 1; i >= 0; i--) 
 			{
 				string targ = (string)iloRole.Properties["hpqTargetMembership"][i];
-				int x = targ.IndexOf("DEL:");
-				int y = targ.IndexOf("CNF:");
-				if (x != -1 || y != -1 ) {
+				int deleted = targ.IndexOf("DEL:");
+				int conflict = targ.IndexOf("CNF:");
+				if (deleted != -1 || conflict != -1 ) {
 					iloRole.Properties["hpqTargetMembership"].Remove(targ);
 				}
 			}
@@ -355,7 +355,7 @@ namespace OBVOVIK
 				if (coreMsg.ErrorCode == -2147016691) 
 				{
 					if (verbose)
-						ShowStatus("<INFO 0x"+coreMsg.ErrorCode.ToString("x")+">: "+objectDN.ToString()+" is already a member of "+roleDN+".");
+						ShowStatus("<INFO 0x"+coreMsg.ErrorCode.ToString("x")+">: "+objectDN+" is already a member of "+roleDN+".");
 				} 
 				else 
 					throw;

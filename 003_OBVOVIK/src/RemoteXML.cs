@@ -67,7 +67,7 @@ namespace OBVOVIK
 
         private int mpSSLPort = 443;
         
-        private double ribClVer = (double) 0.0;
+        private double ribClVer = 0.0;
 
         #endregion
         public RemoteXML( string ipAddress, string userName, string password )
@@ -147,7 +147,7 @@ namespace OBVOVIK
             try
             {
                 tcpSession = new Tcp(); 
-                secureStream = new SslStream( (System.IO.Stream)new TcpStream( tcpSession ) );
+                secureStream = new SslStream( new TcpStream( tcpSession ) );
 
                 // use the client-side authentication
                 secureStream.UseAuthentication = true;
@@ -169,7 +169,7 @@ namespace OBVOVIK
                 tcpSession.SecureProtocol = SecureProtocol.None;
 
                 // route the session's data through the SSL stream
-                tcpSession.Stream = new SegmentedStream( (System.IO.Stream)secureStream );
+                tcpSession.Stream = new SegmentedStream( secureStream );
 
                 tcpSession.ReceiveTimeout = rxTimeout; 
                 tcpSession.SendTimeout = txTimeout;
@@ -181,8 +181,8 @@ namespace OBVOVIK
                 // The server answers the XML header with its RIBCL version. That version later
                 // decides which directory features may be written.
                 string res = SendLine( "<?xml version=\"1.0\"?>" + Environment.NewLine );
-                string Version = GetXmlValue("RIBCL VERSION", res); 
-                ribClVer = Convert.ToDouble(Version, System.Globalization.CultureInfo.InvariantCulture);
+                string ribclVersion = GetXmlValue("RIBCL VERSION", res); 
+                ribClVer = Convert.ToDouble(ribclVersion, System.Globalization.CultureInfo.InvariantCulture);
                 Trace.WriteLine("VERSION IS: " + ribClVer);
 
             }
